@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using Semi.Gem.State;
+using Semi.Gem.Item;
+
+namespace Semi.Gem.Dictionary
+{
+    public class ClockItem : GemSVar<string>
+    {
+        public GemBase Gem { get; set; }
+        public override ItemBase<string> Data
+        {
+            get
+            {
+                DateTime dtNow = DateTime.Now;
+                switch (Gem.m_ecidTimeFormat.Data.Value)
+                {
+                    case 0:
+                        base.Data.Value = dtNow.ToString("yyMMddHHmmss");
+                        break;
+                    case 1:
+                        base.Data.Value = dtNow.ToString("yyyyMMddHHmmssff");
+                        break;
+                    case 2:
+                        base.Data.Value = string.Format("{0}{1}{2:00}:{3:00}", dtNow.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
+                            TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds >= 0 ? "+" : "-",
+                            Math.Abs(TimeZoneInfo.Local.BaseUtcOffset.Hours),
+                            Math.Abs(TimeZoneInfo.Local.BaseUtcOffset.Minutes));
+                        break;
+                }
+                return base.Data;
+            }
+            protected set
+            {
+                base.Data = value;
+            }
+        }
+
+        public ClockItem(ushort id, string name, GemBase gem)
+            : base(id, name, "")
+        {
+            Gem = gem;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Semi.Gem
+{
+    //==============================================================================
+    //[enum.eGemTerminalType]
+    public enum eGemTerminalType
+    {
+        Equipment, Host
+    }
+}

@@ -1,0 +1,292 @@
+namespace Semi.Secs
+{
+    /// <summary>
+    /// SEMI E5 Table 3: Standard Symbolic Message Names
+    /// </summary>
+    public static class SECS2MessageNames
+    {
+        public const string S1F0 = "Abort Transaction (S1F0)";
+        public const string S1F1 = "Are You Threre (R)";
+        public const string S1F2 = "On Line Data (D)";
+        public const string S1F3 = "Selected Equipment Status Request (SSR)";
+        public const string S1F4 = "Selected Equipment Status Data (SSD)";
+        public const string S1F5 = "Formatted Status Request (FSR)";
+        public const string S1F6 = "Formatted Status Data (FSD)";
+        public const string S1F7 = "Fixed Form Request (FFR)";
+        public const string S1F8 = "Fxied Form Data (FFD)";
+        public const string S1F9 = "Material Transfer Status Request (TSR)";
+        public const string S1F10 = "Material Transfer Status Data (TSD)";
+        public const string S1F11 = "Status Variable Namelist Request (SVNR)";
+        public const string S1F12 = "Status Variable Namelist Reply (SVNRR)";
+        public const string S1F13 = "Establish Communications Request (CR)";
+        public const string S1F14 = "Establish Communications Request Acknowledge (CRA)";
+        public const string S1F15 = "Request OFF-LINE (ROFL)";
+        public const string S1F16 = "OFF-LINE Acknowledge (OFLA)";
+        public const string S1F17 = "Request ON-LINE (RONL)";
+        public const string S1F18 = "ON-LINE Acknowledge (ONLA)";
+        public const string S1F19 = "Get Attribute (GA)";
+        public const string S1F20 = "Attribute Data (AD)";
+        public const string S1F21 = "Data Variable Namelist Request (DVNR)";
+        public const string S1F22 = "Data Variable Namelist (DVN)";
+        public const string S1F23 = "Collection Event Namelist Request (CENR)";
+        public const string S1F24 = "Collection Event Namelist (CEN)";
+
+        public const string S2F0 = "Abort Transaction (S2F0)";
+        public const string S2F1 = "Service Program Load Inquire (SPI)";
+        public const string S2F2 = "Service Program Load Grant (SPG)";
+        public const string S2F3 = "Service Program Send (SPS)";
+        public const string S2F4 = "Service Program Send Acknowledge (SPA)";
+        public const string S2F5 = "Service Program Load Request (SPR)";
+        public const string S2F6 = "Service Program Load Data (SPD)";
+        public const string S2F7 = "Service Program Run Send (CSS)";
+        public const string S2F8 = "Service Program Run Acknowledge (CSA)";
+        public const string S2F9 = "Service Program Results Request (SRR)";
+        public const string S2F10 = "Service Program Restuls Data (SRD)";
+        public const string S2F11 = "Service Program Directory Request (SDR)";
+        public const string S2F12 = "Service Program Directory Data (SDD)";
+        public const string S2F13 = "Equipment Constant Request (ECR)";
+        public const string S2F14 = "Equipment Constant Data (ECD)";
+        public const string S2F15 = "New Equipment Constant Send (ECS)";
+        public const string S2F16 = "New Equipment constant Acknowledge (ECA)";
+        public const string S2F17 = "Data and Time Request (DTR)";
+        public const string S2F18 = "Data and Time Data (DTD)";
+        public const string S2F19 = "Reset/Initialize Send (RIS)";
+        public const string S2F20 = "Reset Acknowledge (RIA)";
+        public const string S2F21 = "Remote Command Send (RCS)";
+        public const string S2F22 = "Remote Command Acknowledge (RCA)";
+        public const string S2F23 = "Trace Initialize Send (TIS)";
+        public const string S2F24 = "Trace Initialize Acknowledge (TIA)";
+        public const string S2F25 = "Loopback Diagnostic Request (LDR)";
+        public const string S2F26 = "Loopback Diagnostic Data (LDD)";
+        public const string S2F27 = "Initiate Processing Request (IPR)";
+        public const string S2F28 = "Initiate Processing Acknowledge (IPA)";
+        public const string S2F29 = "Equipment Constant Namelist Request (ECNR)";
+        public const string S2F30 = "Equipment Constant Namelist (ECN)";
+        public const string S2F31 = "Data and Time Set Request (DTS)";
+        public const string S2F32 = "Data and Time Set Acknowledge (DTA)";
+        public const string S2F33 = "Define Report (DR)";
+        public const string S2F34 = "Define Report Acknowledge (DRA)";
+        public const string S2F35 = "Link Event Report (LER)";
+        public const string S2F36 = "Link Event Acknowledge (LERA)";
+        public const string S2F37 = "Enable/Disable Event Report (EDER)";
+        public const string S2F38 = "Enable/Disable Event Report Acknowledge (EERA)";
+        public const string S2F39 = "Multi-block Inquire (DMBI)";
+        public const string S2F40 = "Multi-block Grant (DMBG)";
+        public const string S2F41 = "Host Command Send (HCS)";
+        public const string S2F42 = "Host Command Acknowledge (HCA)";
+        public const string S2F43 = "Reset Spooling Streams and Functions (RSSF)";
+        public const string S2F44 = "Reset Spooling Acknowledge (RSA)";
+        public const string S2F45 = "Define Variable Limit Attributes (DVLA)";
+        public const string S2F46 = "Variable Attribute Acknowledge (VLAA)";
+        public const string S2F47 = "Variable Limit Attributes Request (VLAR)";
+        public const string S2F48 = "Variable Limit Attributes Send (VLAS)";
+        public const string S2F49 = "Enhanced Remote Command";
+        public const string S2F50 = "Enhanced Remote Command Acknowledge";
+
+        public const string S3F0 = "Abort Transaction (S3F0)";
+        public const string S3F1 = "Material Status Request (MSR)";
+        public const string S3F2 = "Material Status Data (MSD)";
+        public const string S3F3 = "Time to Completion Request (TCR)";
+        public const string S3F4 = "Time to Completion Data (TCD)";
+        public const string S3F5 = "Material Found Send (MFS)";
+        public const string S3F6 = "Material Found Acknowledge (MFA)";
+        public const string S3F7 = "Material Lost Send (MLS)";
+        public const string S3F8 = "Material Lost Acknowledge (MLA)";
+        public const string S3F9 = "Material ID Equate Send (IES)";
+        public const string S3F10 = "Material ID Equate Acknowledge (IEA)";
+        public const string S3F11 = "Material ID Request (MIDR)";
+        public const string S3F12 = "Material ID Request Acknowledge (MIRA)";
+        public const string S3F13 = "Material ID Send (MIS)";
+        public const string S3F14 = "Material ID Acknowledge (MIA)";
+        public const string S3F15 = "Material Multi-Block Inquire (MMBI)";
+        public const string S3F16 = "Material Multi-Block Grant (MMBG)";
+
+        public const string S3F17 = "Carrier Action Request";
+        public const string S3F18 = "Carrier Action Acknowledge";
+        public const string S3F19 = "Cancel All Carrier Out Request";
+        public const string S3F20 = "Cancel All Carrier Out Acknowledge";
+        public const string S3F21 = "Port Group Definition";
+        public const string S3F22 = "Port Group Definition Acknowledge";
+        public const string S3F23 = "Port Group Action Request";
+        public const string S3F24 = "Port Group Action Acknowledge";
+        public const string S3F25 = "Port Action Request";
+        public const string S3F26 = "Port Action Acknowledge";
+        public const string S3F27 = "Change Access";
+        public const string S3F28 = "Change Access Acknowledge";
+        public const string S3F29 = "Carrier Tag Read Request";
+        public const string S3F30 = "Carrier Tag Read Data (CTRD)";
+        public const string S3F31 = "Carrier Tag Write Data Request (CTWDR)";
+        public const string S3F32 = "Carrier Tag Write Data Acknowledge (CTWDA)";
+        public const string S3F33 = "Cancel All Pod Out Request";
+        public const string S3F34 = "Cancel All Pod Out Acknowledge";
+        public const string S3F35 = "Reticle Transfer Job Request";
+        public const string S3F36 = "Reticle Transfer Job Request Acknowledgement";
+
+        public const string S4F0 = "Abort Transaction (S4F0)";
+        public const string S4F1 = "Ready to Send Material (RSN)";
+        public const string S4F2 = "Ready to Send Acknowledge (RSA)";
+        public const string S4F3 = "Send Material (SMN)";
+        public const string S4F5 = "Handshake Complete (HCN)";
+        public const string S4F7 = "Not Ready to Send (ABN)";
+        public const string S4F9 = "Stuck in Sender (SSN)";
+        public const string S4F11 = "Stuck in Receiver (SRN)";
+        public const string S4F13 = "Send Incomplete Timeout (SIN)";
+        public const string S4F15 = "Material Received (MRN)";
+        public const string S4F17 = "Request to Receive (RTR)";
+        public const string S4F18 = "Request to Receive Acknowledge (RRA)";
+        public const string S4F19 = "Transfer Job Create (TJ)";
+        public const string S4F20 = "Transfer Job Acknowledge (TJA)";
+        public const string S4F21 = "Transfer Job Command (TC)";
+        public const string S4F22 = "Transfer Command Acknowledge (TCA)";
+        public const string S4F23 = "Transfer Job Alert (TJA)";
+        public const string S4F24 = "Transfer Alert Acknowledge (TLA)";
+        public const string S4F25 = "Multi-Block Inquire (MB14)";
+        public const string S4F26 = "Multi-Block Grant (MBG4)";
+        public const string S4F27 = "Handoff Ready (HR)";
+        public const string S4F29 = "Handoff Command (HC)";
+        public const string S4F31 = "Handoff Command Complete (HCC)";
+        public const string S4F33 = "Handoff Verified (HV)";
+        public const string S4F35 = "Handoff Cancel Ready (HCR)";
+        public const string S4F37 = "Handoff Cancel Ready Acknowledge (HCA)";
+        public const string S4F39 = "Handoff Halt (HH)";
+        public const string S4F41 = "Handoff Halt Acknowledge (HHA)";
+
+        public const string S5F0 = "Abort Transaction (S5F0)";
+        public const string S5F1 = "Alarm Report Send (ARS)";
+        public const string S5F2 = "Alarm Report Acknowledge (ARA)";
+        public const string S5F3 = "Enable/Disable Alarm Send (EAS)";
+        public const string S5F4 = "Enable/Disable Alarm Acknowledge (EAA)";
+        public const string S5F5 = "List Alarms Request (LAR)";
+        public const string S5F6 = "List Alarms Data (LAD)";
+        public const string S5F7 = "List Enabled Alarm Request (LEAR)";
+        public const string S5F8 = "List Enabled Alarm Data (LEAD)";
+        public const string S5F9 = "Exception Post Notify (EXPN)";
+        public const string S5F10 = "Exception Post Confirm (EXPC)";
+        public const string S5F11 = "Exception Clear Notify (EXCN)";
+        public const string S5F12 = "Exception Clear Confirm (EXCC)";
+        public const string S5F13 = "Exception Recover Request (EXRR)";
+        public const string S5F14 = "Exception Recover Acknowledge (EXRA)";
+        public const string S5F15 = "Exception Recovery Complete Notify (EXRCN)";
+        public const string S5F16 = "Exception Recovery Complete Confirm (EXRCC)";
+        public const string S5F17 = "Exception Recovery Abort Request (EXRAR)";
+        public const string S5F18 = "Exception Recovery Abort Acknowledge (EXRAA)";
+
+        public const string S6F0 = "Abort Transaction (S6F0)";
+        public const string S6F1 = "Trace Data Send (TDS)";
+        public const string S6F2 = "Trace Data Acknowledge (TDA)";
+        public const string S6F3 = "Discrete Variable Data Send (DVS)";
+        public const string S6F4 = "Discrete Variable Data Acknowledge (DVA)";
+        public const string S6F5 = "Multi-Block Data Send Inquire (MBI)";
+        public const string S6F6 = "Multi-Block Grant (MBG)";
+        public const string S6F7 = "Data Transfer Request (DDR)";
+        public const string S6F8 = "Data Transfer Data (DDD)";
+        public const string S6F9 = "Formatted Variable Send (FVS)";
+        public const string S6F10 = "Formatted Variable Acknowledge (FVA)";
+        public const string S6F11 = "Event Report Send (ERS)";
+        public const string S6F12 = "Event Report Acknowledge (ERA)";
+        public const string S6F13 = "Annotated Event Report Send (AERS)";
+        public const string S6F14 = "Annotated Event Report Acknowledge (AERA)";
+        public const string S6F15 = "Event Report Request (ERR)";
+        public const string S6F16 = "Event Report Data (ERD)";
+        public const string S6F17 = "Annotated Event Report Request (AERR)";
+        public const string S6F18 = "Annotated Event Report Data (AERD)";
+        public const string S6F19 = "Individual Report Request (IRR)";
+        public const string S6F20 = "Individual Report Data (IRD)";
+        public const string S6F21 = "Annotated Individual Report Request (AIRR)";
+        public const string S6F22 = "Annotated Individual Report Data (AIRD)";
+        public const string S6F23 = "Request Spooled Data (RSD)";
+        public const string S6F24 = "Request Spooled Data Acknowledge (RSDAS)";
+        public const string S6F25 = "Notification Report Send";
+        public const string S6F26 = "Notification Report Send Acknowledge";
+        public const string S6F27 = "Trace Report Send (TRS)";
+        public const string S6F28 = "Trace Report Send Acknowledge";
+        public const string S6F29 = "Trace Report Request (TRR)";
+        public const string S6F30 = "Trace Report Data (TRD)";
+
+        public const string S7F0 = "Abort Transaction (S7F0)";
+        public const string S7F1 = "Process Program Load Inquire (PPI)";
+        public const string S7F2 = "Process Program Load Grant (PPG)";
+        public const string S7F3 = "Process Program Send (PPS)";
+        public const string S7F4 = "Process Program Acknowledge (PPA)";
+        public const string S7F5 = "Process Program Request (PPR)";
+        public const string S7F6 = "Process Program Data (PPD)";
+        public const string S7F7 = "Process Program ID Request (PIR)";
+        public const string S7F8 = "Process Program ID Data (PID)";
+        public const string S7F9 = "M/P M Request (MMR)";
+        public const string S7F10 = "M/P M Data (MMD)";
+        public const string S7F11 = "M/P M Update Send (UMS)";
+        public const string S7F12 = "M/P M Update Acknowledge (UMA)";
+        public const string S7F13 = "Delete M/P M Entry Send (DES)";
+        public const string S7F14 = "Delete M/P M Entry Acknowledge (DEA)";
+        public const string S7F15 = "Matrix Mode Select Send (MMS)";
+        public const string S7F16 = "Matrix Mode Select Acknowledge (MMA)";
+        public const string S7F17 = "Delete Process Program Send (DPS)";
+        public const string S7F18 = "Delete Process Program Acknowledge (DPA)";
+        public const string S7F19 = "Current EPPD Request (RER)";
+        public const string S7F20 = "Current EPPD Data (RED)";
+        public const string S7F21 = "Equipment Process Capabilities Request (PCR)";
+        public const string S7F22 = "Equipment Process Capabilities Data (PCD)";
+        public const string S7F23 = "Formatted Process Program Send (FPS)";
+        public const string S7F24 = "Formatted Process Program Acknowledge (FPA)";
+        public const string S7F25 = "Formatted Process Program Request (FPR)";
+        public const string S7F26 = "Formatted Process Program Data (FPD)";
+        public const string S7F27 = "Process Program Verification Send (PVS)";
+        public const string S7F28 = "Process Program Verification Acknowledge (PVA)";
+        public const string S7F29 = "Process Program Verification Inquire (PVI)";
+        public const string S7F30 = "Process Program Verification Grant (PVG)";
+        public const string S7F31 = "Verification Request Send (VRS)";
+        public const string S7F32 = "Verification Request Acknowledge (VRA)";
+        public const string S7F33 = "Process Program Available Request (PAR)";
+        public const string S7F34 = "Process Program Availability Data (PAD)";
+        public const string S7F35 = "Process Program for MID Request (PPMR)";
+        public const string S7F36 = "Process Program for MID Data (PPMD)";
+        public const string S7F37 = "Large Process Program Send (LPPS)";
+        public const string S7F38 = "Large Process Program Acknowledge (LPPA)";
+        public const string S7F39 = "Large Formatted Process Program Send (LFPPS)";
+        public const string S7F40 = "Large Formatted Process Program Acknowledge (LFPPA)";
+        public const string S7F41 = "Large Process Program Request (LPPR)";
+        public const string S7F42 = "Large Process Program Acknowledge (LPPA)";
+        public const string S7F43 = "Large Formatted Process Program Request (LFPPR)";
+        public const string S7F44 = "Large Formatted Process Program Acknowledge (LFPPA)";
+
+        public const string S8F0 = "Abort Transaction (S8F0)";
+        public const string S8F1 = "Boot Program Request (BPR)";
+        public const string S8F2 = "Boot Program Data (BPD)";
+        public const string S8F3 = "Executive Program Request (EPR)";
+        public const string S8F4 = "Executive Program Data (EPD)";
+
+        public const string S9F0 = "Abort Transaction (S9F0)";
+        public const string S9F1 = "Unrecognized Device ID (UDN)";
+        public const string S9F3 = "Unrecognized Stream Type (USN)";
+        public const string S9F5 = "Unrecognized Function Type (UFN)";
+        public const string S9F7 = "Illegal Data (IDN)";
+        public const string S9F9 = "Transaction Timer Timeout (TTN)";
+        public const string S9F11 = "Data Too Long (DLN)";
+        public const string S9F13 = "Conversation Timeout (CTN)";
+
+        public const string S10F0 = "Abort Transaction (S10F0)";
+        public const string S10F1 = "Terminal Request (TRN)";
+        public const string S10F2 = "Terminal Request Acknowledge (TRA)";
+        public const string S10F3 = "Terminal Display, Single (VTN)";
+        public const string S10F4 = "Terminal Display, Single Acknowledge (VTA)";
+        public const string S10F5 = "Terminal Display, Multi-Block (VTN)";
+        public const string S10F6 = "Terminal Display, Multi-Block Acknowledge (VMA)";
+        public const string S10F7 = "Multi-Block Not Allowed (MNN)";
+        public const string S10F9 = "Broadcast (BCN)";
+        public const string S10F10 = "Broadcast Acknowledge (BCA)";
+
+        public static string GetMessageName(int stream, int function)
+        {
+            string symbol_name = string.Format("S{0}F{1}", stream, function);
+            System.Type type = typeof(SECS2MessageNames);
+            System.Reflection.FieldInfo[] fields = type.GetFields();
+
+            foreach (var field in fields)
+            {
+                if (field.Name.Equals(symbol_name))
+                    return field.GetRawConstantValue() as string;
+            }
+            return "";
+        }
+    }
+}
