@@ -83,7 +83,7 @@ namespace Semi.Secs.Items
             return Sb.ToString();
         }
 
-        public static int ConvertStringToItem(IDataItem item, eItemFormatCodes fmt, string contents, List<SECS2SymbolItem> symbols)
+        public static int ConvertStringToItem(IDataItem item, eItemFormatCodes fmt, string contents, List<SECS2SymbolItem> symbols = null)
         {
             switch (fmt)
             {

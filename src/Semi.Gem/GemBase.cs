@@ -422,10 +422,10 @@ namespace Semi.Gem
             // the ctrl header of hsms is include the remote id..
             // In the case of all messages but other.. S9Fx.
 
-            if (args.Secs2Message.Header.SessionID != m_ecidSessionID.Data.Value)
+            if (args.Secs2Message.Header.SessionID != m_hsmsLib.SessionID)
             {
                 LogWarning(string.Format("Reply S9F1.. mismatched DeviceID SCS DeviceID[{0}] Host DeviceID[{1}]",
-                    m_ecidSessionID.Data.Value, args.Secs2Message.Header.SessionID));
+                    m_hsmsLib.SessionID, args.Secs2Message.Header.SessionID));
                 SECS2Message res = new SECS2Message(9, 1, false);
                 res.SetData(new DataItemBinary(args.Secs2Message.Header.GetBytes()));
                 PostMessage(res);

@@ -75,4 +75,10 @@ namespace Semi.Secs.Items
 
         string ToStringAt(int idnex);
     }
+
+    //==============================================================================
+    //[interface.IDataItem<T>]
+    public interface IDataItem<T> : IDataItem, IList<T>
+    {
+    }
 }

@@ -273,6 +273,10 @@ namespace Semi.Secs.Items
         {
             return ItemFormatCodeHelper.IsList(item.Header.ItemFormat);
         }
+        public static bool IsEmpty(this IDataItem item)
+        {
+            return item.Count == 0;
+        }
         public static bool IsInteger(this IDataItem item)
         {
             return ItemFormatCodeHelper.IsInteger(item.Header.ItemFormat);
