@@ -41,7 +41,7 @@ public static class DataItemMessageFormat
         bool isList = sub_start_idx != -1 && sub_start_idx < close_idx;
         if (isList)
         {
-            var reg = new System.Text.RegularExpressions.Regex(@"(?:^<)(?<itemtype>[LBAJIUF1248]+)\s+\[(?<num>[0-9]+)\]\s+(?:`(?<itemname>.+)`\s)?(?:.+?)");
+            var reg = new System.Text.RegularExpressions.Regex(@"(?:^<)(?<itemtype>[LBAJIUF1248]+)\s+\[(?<num>[0-9]+)\]\s+(?:`(?<itemname>.+)`\s)?(?:.*?)");
             var m = reg.Match(message);
 
             if(!m.Success || m.Groups.Count != 4)
@@ -249,9 +249,9 @@ public class DataItemMultiChar : DataItem<char>
 
         val = (char)0;
 
-        for (int i = start_idx + 1; i < arr.Length; i++)
+        for (int i = start_idx + 1; i <= arr.Length; i++)
         {
-            var len = encoding.GetCharCount(arr, start_idx, i - start_idx );
+            var len = encoding.GetDecoder().GetCharCount(arr, start_idx, i - start_idx, false);
             if(len > 0)
             {
                 val = encoding.GetString(arr, start_idx, i - start_idx ).ElementAt(0);
