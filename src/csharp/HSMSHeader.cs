@@ -97,21 +97,19 @@ namespace Semi.Secs
         }
 
         /// <summary>
-        /// 응답 메시지의 Header. SessionID, SystemBytes 를 유지하고, data message 이면 function + 1, W-bit 해제.
+        /// 응답 메시지의 Header. SessionID, SystemBytes 를 유지하고, data message 이면 같은 stream, function + 1, W-bit 해제.
+        /// control message 의 SType, Byte2, Byte3 는 호출하는 곳에서 설정함.
         /// </summary>
         public HSMSHeader CloneForRes()
         {
             HSMSHeader res = new HSMSHeader();
             res.SessionID = SessionID;
-            res.Byte2 = Byte2;
-            res.Byte3 = Byte3;
-            res.PType = PType;
             res.SType = SType;
             res.SystemBytes = SystemBytes;
             if (IsSecsMessage)
             {
+                res.SecsStream = SecsStream;
                 res.SecsFunction = SecsFunction + 1;
-                res.IsWbit = false;
             }
             return res;
         }
