@@ -516,6 +516,12 @@ namespace Semi.Gem
                     case 10:
                         OnStream10Received(args);
                         break;
+                    case 14:
+                        OnStream14Received(args);
+                        break;
+                    case 16:
+                        OnStream16Received(args);
+                        break;
                     default:
                         throw new HostExceptionUnrecognizedStreamS9F3(string.Format("Reply S9F3.. Unrecognzied Stream[{0}]", args.Secs2Message.Secs2Stream));
                 }
@@ -2117,6 +2123,154 @@ namespace Semi.Gem
             }
         }
 
+        protected virtual void OnStream14Received(SECS2MessageEventArgs args)
+        {
+            SECS2Message secs_msg = args.Secs2Message;
+            HSMSMessage hsms_msg = args.Message;
+            IDataItem recv_data = secs_msg.Secs2Data;
+
+            SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
+            switch (secs_msg.Secs2Function)
+            {
+                case 9:
+                    {
+                        // <S14F9 Create Object Request S14,F9
+                        // <S14F10 Create Object Acknowledge S14,F10
+                        if (recv_data.IsList() && recv_data.Count == 3)
+                        {
+                            CreateObjectArgs arg_data = new CreateObjectArgs();
+                            arg_data.ObjectSpec = recv_data.ElementAt<DataItemASCII>(0).GetString();
+                            arg_data.ObjectType = recv_data.ElementAt<DataItemASCII>(1).GetString();
+                            DataList attr_list = recv_data.ElementAt<DataList>(2);
+                            if (attr_list == null)
+                                throw new HostExceptionIllegalDataS9F7("");
+                            foreach (var item in attr_list)
+                            {
+                                DataList attr = item as DataList;
+                                if (attr == null || attr.Count != 2)
+                                    throw new HostExceptionIllegalDataS9F7("");
+                                IDataItem attr_data = attr[1];
+                                switch (attr[0].GetString())
+                                {
+                                    case "ObjID":
+                                        arg_data.ObjectID = attr_data.GetString();
+                                        break;
+                                    case "ProcessingCtrlSpec":
+                                        // L { L { <A PRJobID> L L } }
+                                        arg_data.PRJobID = attr_data.SubList(0).SubList(0).GetString();
+                                        break;
+                                    case "MtrlOutSpec":
+                                        {
+                                            // L { L { L { <A Source> L { <U1 slot>.. } } L { <A Dest> L { <U1 slot>.. } } } }
+                                            IDataItem spec = attr_data.SubList(0);
+                                            if (spec == null || spec.Count != 2)
+                                                throw new HostExceptionIllegalDataS9F7("");
+                                            arg_data.MtrlOutSpec.Source = spec.SubList(0).SubList(0).GetString();
+                                            arg_data.MtrlOutSpec.SourceSlotID.AddRange(GetSlotIDs(spec.SubList(0).SubList(1)));
+                                            arg_data.MtrlOutSpec.Dest = spec.SubList(1).SubList(0).GetString();
+                                            arg_data.MtrlOutSpec.DestSlotID.AddRange(GetSlotIDs(spec.SubList(1).SubList(1)));
+                                        }
+                                        break;
+                                    case "ProcessOrderMgmt":
+                                        arg_data.ProcessOrderMgmt = attr_data.ElementAt<byte>(0);
+                                        break;
+                                    case "StartMethod":
+                                        arg_data.StartMethod = attr_data.ElementAt<bool>(0);
+                                        break;
+                                }
+                            }
+
+                            ReceiveS14F9(rep_msg, arg_data);
+                        }
+                        else
+                        {
+                            throw new HostExceptionIllegalDataS9F7("");
+                        }
+                    }
+                    break;
+                default:
+                    throw new HostExceptionUnrecognizedFunctionS9F5(
+                        string.Format("Reply S9F5.. Stream[{0}].. Unrecognzied Function[{1}] ",
+                        args.Secs2Message.Secs2Stream, args.Secs2Message.Secs2Function));
+            }
+        }
+        protected virtual void OnStream16Received(SECS2MessageEventArgs args)
+        {
+            SECS2Message secs_msg = args.Secs2Message;
+            HSMSMessage hsms_msg = args.Message;
+            IDataItem recv_data = secs_msg.Secs2Data;
+
+            SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
+            switch (secs_msg.Secs2Function)
+            {
+                case 15:
+                    {
+                        // <S16F15 PRJob Multi Create S16,F15
+                        // <S16F16 PRJob Multi Create Acknowledge S16,F16
+                        // the args hold the one job of the one S16F16 reply : filled from the first job..
+                        DataList job_list = (recv_data.IsList() && recv_data.Count == 2) ? recv_data.ElementAt<DataList>(1) : null;
+                        if (job_list == null || job_list.Count == 0)
+                            throw new HostExceptionIllegalDataS9F7("");
+                        DataList job = job_list[0] as DataList;
+                        if (job == null || job.Count != 6)
+                            throw new HostExceptionIllegalDataS9F7("");
+
+                        PRJobMultiCreateArgs arg_data = new PRJobMultiCreateArgs();
+                        arg_data.PRJobID = job[0].GetString();
+                        arg_data.MF = job[1].ElementAt<byte>(0);
+                        IDataItem mtrl_list = job[2];
+                        if (mtrl_list.Count > 0 && mtrl_list.SubList(0).IsList())
+                        {
+                            // carriers : L,c { L,2 <CARRIERID> L,s <SLOTID> }
+                            IDataItem carrier = mtrl_list.SubList(0);
+                            if (carrier.Count != 2)
+                                throw new HostExceptionIllegalDataS9F7("");
+                            arg_data.CarrierID = carrier.SubList(0).GetString();
+                            arg_data.SlotID.AddRange(GetSlotIDs(carrier.SubList(1)));
+                        }
+                        else
+                        {
+                            // substrates : L,s <SUBSTRATEID>
+                            for (int i = 0; i < mtrl_list.Count; i++)
+                                arg_data.SubstrateID.Add(mtrl_list.SubList(i).GetString());
+                        }
+                        DataList recipe = job[3] as DataList;
+                        if (recipe == null || recipe.Count != 3 || !recipe[2].IsList())
+                            throw new HostExceptionIllegalDataS9F7("");
+                        arg_data.RecipeMethod = recipe[0].ElementAt<byte>(0);
+                        arg_data.SpecOrPPID = recipe[1].GetString();
+                        foreach (IDataItem param in recipe[2] as DataList)
+                        {
+                            if (!param.IsList() || param.Count != 2)
+                                throw new HostExceptionIllegalDataS9F7("");
+                            PRJobRecipeItem recipe_item = new PRJobRecipeItem();
+                            recipe_item.RecipeParam = param.SubList(0).GetString();
+                            recipe_item.RecipeValue = param.SubList(1).ElementAt<bool>(0);
+                            arg_data.PRJobRecipeItems.Add(recipe_item);
+                        }
+                        arg_data.ProcessStart = job[4].ElementAt<bool>(0);
+
+                        ReceiveS16F15(rep_msg, arg_data);
+                    }
+                    break;
+                case 19:
+                    ReceiveS16F19(rep_msg);
+                    break;
+                case 21:
+                    ReceiveS16F21(rep_msg);
+                    break;
+                default:
+                    throw new HostExceptionUnrecognizedFunctionS9F5(
+                        string.Format("Reply S9F5.. Stream[{0}].. Unrecognzied Function[{1}] ",
+                        args.Secs2Message.Secs2Stream, args.Secs2Message.Secs2Function));
+            }
+        }
+        private static IEnumerable<byte> GetSlotIDs(IDataItem slots)
+        {
+            for (int i = 0; i < slots.Count; i++)
+                yield return slots.SubList(i).ElementAt<byte>(0);
+        }
+
         /// <summary>
         /// Get vid data..
         /// </summary>
@@ -2589,7 +2743,7 @@ namespace Semi.Gem
             }
             sw.Stop();
             log.InfoFormat("LoadDefineData : ElapseTime {0}ms", sw.ElapsedMilliseconds);
-            return false;
+            return true;
         }
 
         public bool SaveEcDataToGemDB()

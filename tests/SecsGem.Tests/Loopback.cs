@@ -115,6 +115,10 @@ namespace SecsGem.Tests
         public readonly TestEquipment Eqp;
         public readonly SECS2Lib Host = new SECS2Lib();
         public readonly List<SECS2Message> HostReceived = new List<SECS2Message>();
+        /// <summary>
+        /// The host's answer to a primary of the equipment (null: no answer).
+        /// </summary>
+        public Func<SECS2Message, IDataItem> HostAnswer;
 
         public Link(bool establish = true, ushort host_session_id = 0, TestEquipment eqp = null)
         {
@@ -125,7 +129,7 @@ namespace SecsGem.Tests
 
             var hsms = Loopback.ActiveHsms(Port, host_session_id);
             Host.SetHSMSLib(hsms);
-            Host.SECS2MessageReceived += args => { lock (HostReceived) HostReceived.Add(args.Secs2Message); };
+            Host.SECS2MessageReceived += OnHostReceived;
             Assert(hsms.Open());
             Assert(Loopback.WaitFor(() => hsms.IsSelected && Eqp.m_hsmsLib.IsSelected));
 
@@ -134,6 +138,25 @@ namespace SecsGem.Tests
                 Assert(Query(1, 13, new DataList()) != null);
                 Assert(Loopback.WaitFor(() => Eqp.svidCommState.Data.Value == eCommState.Communicating));
             }
+        }
+
+        private void OnHostReceived(SECS2MessageEventArgs args)
+        {
+            var msg = args.Secs2Message;
+            lock (HostReceived) HostReceived.Add(msg);
+            var answer = HostAnswer;
+            var data = (answer != null && msg.Header.IsRequiredResponseMessage) ? answer(msg) : null;
+            if (data != null)
+            {
+                var reply = SECS2Message.CreateResponseMessage(msg);
+                reply.SetData(data);
+                Host.PostMessage(reply);
+            }
+        }
+
+        public int CountReceived(int stream, int function)
+        {
+            lock (HostReceived) return HostReceived.FindAll(x => x.Secs2Stream == stream && x.Secs2Function == function).Count;
         }
 
         private static void Assert(bool condition)

@@ -98,7 +98,7 @@ namespace Semi.Gem {
             m_ListTraceItem.ForEach(x =>
             {
                 GemVar var = listGemVar.Find(y => y.ID.Value == x.SVID);
-                x.Add(var.GetValue().ToString());
+                x.Add(var.GetValue().ValueObject.ToString());
             });
         }
 

@@ -1343,7 +1343,7 @@ namespace Semi.Secs
 
 			for(int i = 0; (i < nChkCnt) && !m_bReqCloseCurrentSession; i++)
 			{
-				HSMSMessage r = GetRecvQueueMessage(nSystemBytes);
+				HSMSMessage r = GetRecvQueueMessage(nSystemBytes, true);
 				if(r != null)
 					return r;
 
@@ -2048,15 +2048,17 @@ namespace Semi.Secs
 		/// 수신 완료 큐에서 메시지 획득.
 		/// </summary>
 		/// <param name="sent_system_bytes"></param>
+		/// <param name="response_only">the peer's primary of the same system bytes is not a reply.</param>
 		/// <returns></returns>
-		protected HSMSMessage GetRecvQueueMessage(uint sent_system_bytes)
+		protected HSMSMessage GetRecvQueueMessage(uint sent_system_bytes, bool response_only = false)
 		{
 			HSMSMessage rc = null;
 			
 			this.m_RecvMsgQueueAsyncKey.WaitOne();
 			for(int i = 0; i < m_RecvMsgQueue.Count; i++)
 			{
-				if(m_RecvMsgQueue[i] != null && m_RecvMsgQueue[i].Header != null && m_RecvMsgQueue[i].Header.SystemBytes == sent_system_bytes)
+				if(m_RecvMsgQueue[i] != null && m_RecvMsgQueue[i].Header != null && m_RecvMsgQueue[i].Header.SystemBytes == sent_system_bytes
+					&& (!response_only || m_RecvMsgQueue[i].Header.IsResponseMessage))
 				{
 					rc = (HSMSMessage)m_RecvMsgQueue[i];
 					break;
