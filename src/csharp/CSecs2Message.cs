@@ -15,7 +15,7 @@ namespace Semi.Secs
         /// </summary>
         private Stack<MyTuple<DataList, int>> m_stackOpenList = new Stack<MyTuple<DataList, int>>();
 
-        public CSecs2Message()
+        private CSecs2Message()
         {
         }
 

@@ -8,8 +8,6 @@ namespace Semi.Secs
     /// </summary>
     public class HSMSHeader
     {
-        public const int SZ_HEADER = 10;
-
         #region Properties
 
         public ushort SessionID { get; set; }
@@ -116,7 +114,7 @@ namespace Semi.Secs
 
         public byte[] GetBytes()
         {
-            byte[] bytes = new byte[SZ_HEADER];
+            byte[] bytes = new byte[10];
             BigEndianConverter.GetBytes(SessionID).CopyTo(bytes, 0);
             bytes[2] = Byte2;
             bytes[3] = Byte3;

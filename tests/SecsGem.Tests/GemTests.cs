@@ -519,23 +519,24 @@ namespace SecsGem.Tests
             }
         }
 
-        [Fact]
-        public void DeviceIdGivenToSetPassiveMode_IsTheOneChecked()
+        /// <summary>
+        /// A passive equipment and a GemBase host in active mode, both with the given device ID.
+        /// </summary>
+        private static void WithGemHost(ushort session_id, Action<TestEquipment, GemBase> body)
         {
-            var eqp = new TestEquipment(Loopback.TempDb());
             int port = Loopback.FreePort();
-            eqp.SetPassiveMode(port, 1, 120);
+            var eqp = new TestEquipment(Loopback.TempDb());
+            eqp.SetPassiveMode(port, session_id, 120);
             var host = new GemBase { m_enumTerminalType = eGemTerminalType.Host };
-            host.SetActiveMode("127.0.0.1", port, 1, 120);
+            host.m_gemDB.Path = Loopback.TempDb();
+            host.SetActiveMode("127.0.0.1", port, session_id, 120);
             try
             {
                 Assert.True(eqp.Open());
                 Assert.True(Loopback.WaitFor(() => eqp.m_hsmsLib.IsListeningNow));
                 Assert.True(host.Open());
                 Assert.True(Loopback.WaitFor(() => host.m_hsmsLib.IsSelected));
-
-                Assert.True(host.QueryEstablishComm(Loopback.Timeout));
-                Assert.Equal(eCommState.Communicating, eqp.svidCommState.Data.Value);
+                body(eqp, host);
             }
             finally
             {
@@ -543,6 +544,16 @@ namespace SecsGem.Tests
                 eqp.Close();
                 System.IO.File.Delete(eqp.m_gemDB.Path);
             }
+        }
+
+        [Fact]
+        public void DeviceIdGivenToSetPassiveMode_IsTheOneChecked()
+        {
+            WithGemHost(1, (eqp, host) =>
+            {
+                Assert.True(host.QueryEstablishComm(Loopback.Timeout));
+                Assert.Equal(eCommState.Communicating, eqp.svidCommState.Data.Value);
+            });
         }
 
         [Fact]
@@ -565,19 +576,8 @@ namespace SecsGem.Tests
         [Fact]
         public void HostRole_QueriesTheEquipmentAndAnswersItsS1F1()
         {
-            int port = Loopback.FreePort();
-            var eqp = new TestEquipment(Loopback.TempDb());
-            eqp.SetPassiveMode(port, 0, 120);
-            var host = new GemBase { m_enumTerminalType = eGemTerminalType.Host };
-            host.m_gemDB.Path = Loopback.TempDb();
-            host.SetActiveMode("127.0.0.1", port, 0, 120);
-            try
+            WithGemHost(0, (eqp, host) =>
             {
-                Assert.True(eqp.Open());
-                Assert.True(Loopback.WaitFor(() => eqp.m_hsmsLib.IsListeningNow));
-                Assert.True(host.Open());
-                Assert.True(Loopback.WaitFor(() => host.m_hsmsLib.IsSelected));
-
                 Assert.True(host.QueryEstablishComm(Loopback.Timeout));
                 Assert.True(Loopback.WaitFor(() => host.svidCommState.Data.Value == eCommState.Communicating));
                 Assert.True(host.QueryPingPong(Loopback.Timeout));
@@ -585,13 +585,7 @@ namespace SecsGem.Tests
 
                 Assert.True(eqp.QueryPingPong(Loopback.Timeout));
                 Assert.True(Loopback.WaitFor(() => eqp.HasHook("S1F2")));
-            }
-            finally
-            {
-                host.Close();
-                eqp.Close();
-                System.IO.File.Delete(eqp.m_gemDB.Path);
-            }
+            });
         }
 
         [Fact]
@@ -623,6 +617,7 @@ namespace SecsGem.Tests
             Assert.False(t3.ValidateValueType(5));
 
             var gem = new GemBase();
+            gem.m_gemDB.Path = Loopback.TempDb();
             var clock = new ClockItem(5, "Clock", gem);
             gem.m_ecidTimeFormat.Data.Value = 0;
             Assert.Matches(new Regex(@"^\d{12}$"), clock.Data.Value);

@@ -25,7 +25,7 @@ namespace SecsGem.Tests
         private static void Send(Socket socket, HSMSHeader header, byte[] data = null)
         {
             data = data ?? new byte[0];
-            var frame = new List<byte>(BigEndianConverter.GetBytes((uint)(HSMSHeader.SZ_HEADER + data.Length)));
+            var frame = new List<byte>(BigEndianConverter.GetBytes((uint)(10 + data.Length)));
             frame.AddRange(header.GetBytes());
             frame.AddRange(data);
             socket.Send(frame.ToArray());
@@ -179,9 +179,8 @@ namespace SecsGem.Tests
 
                 var listener = new TcpListener(IPAddress.Loopback, port);
                 listener.Start();
-                var accept = listener.AcceptSocketAsync();
-                Assert.True(accept.Wait(Loopback.Timeout));
-                using (var peer = accept.Result)
+                Assert.True(Loopback.WaitFor(() => listener.Pending()));
+                using (var peer = listener.AcceptSocket())
                 {
                     peer.ReceiveTimeout = Loopback.Timeout;
                     var select = Expect(peer, HSMSLib.STYPE_SELECT_REQ);
