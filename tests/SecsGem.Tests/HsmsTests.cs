@@ -175,7 +175,6 @@ namespace SecsGem.Tests
             try
             {
                 Assert.False(hsms.Open());
-                Thread.Sleep(1500);
 
                 var listener = new TcpListener(IPAddress.Loopback, port);
                 listener.Start();
