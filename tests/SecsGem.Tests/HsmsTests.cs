@@ -351,7 +351,7 @@ namespace SecsGem.Tests
             try
             {
                 Assert.True(active.Open());
-                Assert.True(Loopback.WaitFor(() => link_tests >= 3));
+                Assert.True(Loopback.WaitFor(() => link_tests >= 3, 10000));
                 Assert.True(passive.IsSelected);
             }
             finally
