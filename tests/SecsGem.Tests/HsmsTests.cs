@@ -70,9 +70,13 @@ namespace SecsGem.Tests
         }
         #endregion
 
-        private static HSMSLib Passive(int port)
+        private static HSMSLib NewPassive(int port)
         {
-            var hsms = new HSMSLib { ConnPort = port, IsActiveMode = false, T5 = 1 };
+            return new HSMSLib { ConnPort = port, IsActiveMode = false, T5 = 1 };
+        }
+
+        private static HSMSLib Listen(HSMSLib hsms)
+        {
             Assert.True(hsms.Open());
             Assert.True(Loopback.WaitFor(() => hsms.IsListeningNow));
             return hsms;
@@ -108,7 +112,7 @@ namespace SecsGem.Tests
         public void Passive_AnswersControlMessagesAndRejectsWhatItCannotTake()
         {
             int port = Loopback.FreePort();
-            var hsms = Passive(port);
+            var hsms = Listen(NewPassive(port));
             try
             {
                 using (var peer = Connect(port))
@@ -199,7 +203,7 @@ namespace SecsGem.Tests
         public void PostAndQuery_RaiseTheirEvents()
         {
             int port = Loopback.FreePort();
-            var passive = new HSMSLib { ConnPort = port, IsActiveMode = false, T5 = 1 };
+            var passive = NewPassive(port);
             var listening = new List<bool>();
             var states = new List<int>();
             var received = new List<HSMSMessage>();
@@ -217,8 +221,7 @@ namespace SecsGem.Tests
                     passive.Post(reply);
                 }
             };
-            Assert.True(passive.Open());
-            Assert.True(Loopback.WaitFor(() => passive.IsListeningNow));
+            Listen(passive);
 
             var active = Loopback.ActiveHsms(port);
             var sent = new List<HSMSMessage>();
@@ -281,11 +284,10 @@ namespace SecsGem.Tests
         {
             int port = Loopback.FreePort();
             var equipment = new SECS2Lib();
-            equipment.SetHSMSLib(new HSMSLib { ConnPort = port, IsActiveMode = false, T5 = 1 });
+            equipment.SetHSMSLib(NewPassive(port));
             var s9f9 = new List<SECS2Message>();
             equipment.SECS2MessageReceived += args => { lock (s9f9) if (args.Secs2Message.Secs2Stream == 9) s9f9.Add(args.Secs2Message); };
-            Assert.True(equipment.HSMSLib.Open());
-            Assert.True(Loopback.WaitFor(() => equipment.HSMSLib.IsListeningNow));
+            Listen(equipment.HSMSLib);
 
             var host = new SECS2Lib();
             host.SetHSMSLib(Loopback.ActiveHsms(port));
@@ -317,11 +319,11 @@ namespace SecsGem.Tests
         public void T7_ClosesAConnectionThatIsNeverSelected()
         {
             int port = Loopback.FreePort();
-            var hsms = new HSMSLib { ConnPort = port, IsActiveMode = false, T5 = 1, T7 = 1 };
+            var hsms = NewPassive(port);
+            hsms.T7 = 1;
             var timeouts = new List<int>();
             hsms.HSMSTimeOutOccured += (type, sec, header) => { lock (timeouts) timeouts.Add(type); };
-            Assert.True(hsms.Open());
-            Assert.True(Loopback.WaitFor(() => hsms.IsListeningNow));
+            Listen(hsms);
             try
             {
                 using (var peer = Connect(port))
@@ -341,9 +343,9 @@ namespace SecsGem.Tests
         public void LinkTest_IsSentEveryPeriod()
         {
             int port = Loopback.FreePort();
-            var passive = new HSMSLib { ConnPort = port, IsActiveMode = false, T5 = 1, LinkTestPeriod = 1 };
-            Assert.True(passive.Open());
-            Assert.True(Loopback.WaitFor(() => passive.IsListeningNow));
+            var passive = NewPassive(port);
+            passive.LinkTestPeriod = 1;
+            Listen(passive);
             var active = Loopback.ActiveHsms(port);
             active.LinkTestPeriod = 3600;
             int link_tests = 0;
@@ -366,7 +368,7 @@ namespace SecsGem.Tests
         {
             int port = Loopback.FreePort();
             var equipment = new SECS2Lib();
-            equipment.SetHSMSLib(new HSMSLib { ConnPort = port, IsActiveMode = false, T5 = 1 });
+            equipment.SetHSMSLib(NewPassive(port));
             equipment.SECS2MessageReceived += args =>
             {
                 if (args.Secs2Message.Header.IsRequiredResponseMessage)
@@ -376,8 +378,7 @@ namespace SecsGem.Tests
                     equipment.PostMessage(reply);
                 }
             };
-            Assert.True(equipment.HSMSLib.Open());
-            Assert.True(Loopback.WaitFor(() => equipment.HSMSLib.IsListeningNow));
+            Listen(equipment.HSMSLib);
 
             var host = new SECS2Lib();
             host.SetHSMSLib(Loopback.ActiveHsms(port));
