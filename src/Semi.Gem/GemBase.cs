@@ -1045,7 +1045,7 @@ namespace Semi.Gem
                                     int timegap_hour = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 1, 2));
                                     int timegap_min = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 4, 2));
                                     TimeSpan timegap = TimeZoneInfo.Local.BaseUtcOffset;
-                                    now = retdt.Add(new TimeSpan(timegap_hour - timegap.Hours, timegap_min - timegap.Minutes, timegap.Seconds));
+                                    now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (strData[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
                                     Helper.SetLocalTime(now);
                                 }
                                 else
@@ -1180,7 +1180,7 @@ namespace Semi.Gem
                                     int timegap_hour = System.Convert.ToInt32(temptime.Substring(nTimezoneGapSymbolPos + 1, 2));
                                     int timegap_min = System.Convert.ToInt32(temptime.Substring(nTimezoneGapSymbolPos + 4, 2));
                                     TimeSpan timegap = TimeZoneInfo.Local.BaseUtcOffset;
-                                    now = retdt.Add(new TimeSpan(timegap_hour - timegap.Hours, timegap_min - timegap.Minutes, timegap.Seconds));
+                                    now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (temptime[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
                                     Helper.SetLocalTime(now);
                                 }
                                 else
@@ -1973,14 +1973,8 @@ namespace Semi.Gem
                         DataList alarm_listdata = new DataList();
                         rep_msg.SetData(alarm_listdata);
 
-                        if (recv_data.IsList() == false) // on empty.. all..
                         {
-                            PostMessage(rep_msg);
-                        }
-                        else
-                        {
-                            DataList list = recv_data as DataList;
-                            if (list.Count == 0)
+                            if (recv_data.Count == 0)
                             // take all..
                             {
                                 m_listGemAlarms.ForEach(x => alid_list.Add(x.m_nALID.Value));

@@ -328,6 +328,11 @@ namespace SecsGem.Tests
 
                 var listed = link.Query(5, 5, U4List(1)).Secs2Data.SubList(0);
                 Assert.Equal(0x82, listed.SubList(0).ElementAt<byte>(0));
+                var vector = link.Query(5, 5, new DataItemUInt32(9, 1)).Secs2Data;
+                Assert.Equal(0, vector.SubList(0).SubList(0).Count);
+                Assert.Equal("Door open", vector.SubList(1).SubList(2).GetString());
+                Assert.Equal(1, link.Query(5, 5, new DataItemUInt32()).Secs2Data.Count);
+                Assert.Equal(1, link.Query(5, 5, new DataList()).Secs2Data.Count);
                 Assert.Equal(1, link.Query(5, 7, null).Secs2Data.Count);
 
                 Assert.Equal(0, Ack(link.Query(5, 3, new DataList { new DataItemBinary(0), new DataItemUInt32(1) })));
