@@ -979,9 +979,9 @@ namespace Semi.Gem
                             case 2:
                                 ascii_item = new DataItemASCII(string.Format("{0}{1}{2:00}:{3:00}",
                                     System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
-                                    (System.TimeZoneInfo.Local.BaseUtcOffset >= TimeSpan.Zero ? "+" : "-"),
-                                    System.Math.Abs(TimeZoneInfo.Local.BaseUtcOffset.Hours),
-                                    System.Math.Abs(TimeZoneInfo.Local.BaseUtcOffset.Minutes)));
+                                    (System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now) >= TimeSpan.Zero ? "+" : "-"),
+                                    System.Math.Abs(TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).Hours),
+                                    System.Math.Abs(TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).Minutes)));
                                 break;
                             default:
                                 ascii_item = new DataItemASCII();
@@ -1044,7 +1044,7 @@ namespace Semi.Gem
                                     System.DateTime retdt = new System.DateTime(year, month, day, hour, min, sec, millisec);
                                     int timegap_hour = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 1, 2));
                                     int timegap_min = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 4, 2));
-                                    TimeSpan timegap = TimeZoneInfo.Local.BaseUtcOffset;
+                                    TimeSpan timegap = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now);
                                     now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (strData[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
                                     Helper.SetLocalTime(now);
                                 }
@@ -1179,7 +1179,7 @@ namespace Semi.Gem
                                     System.DateTime retdt = new System.DateTime(year, month, day, hour, min, sec, millisec);
                                     int timegap_hour = System.Convert.ToInt32(temptime.Substring(nTimezoneGapSymbolPos + 1, 2));
                                     int timegap_min = System.Convert.ToInt32(temptime.Substring(nTimezoneGapSymbolPos + 4, 2));
-                                    TimeSpan timegap = TimeZoneInfo.Local.BaseUtcOffset;
+                                    TimeSpan timegap = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now);
                                     now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (temptime[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
                                     Helper.SetLocalTime(now);
                                 }
@@ -1261,8 +1261,8 @@ namespace Semi.Gem
                                                     LogError(string.Format("Receive S2F33.. fail to link VID & ReportID.. Not Found VID[{0}] at ReportID[{1}]",
                                                         vid, rpt_id), 0, true);
                                                     eDRACKCode = eDRACK.AtLeastOneVIDDoesNotExist;
+                                                    break;
                                                 }
-                                                break;
                                             }
                                         }
 

@@ -253,8 +253,15 @@ namespace Semi.Secs
                 {
                     ThreadPool.QueueUserWorkItem((s) =>
                     {
-                        if (SECS2MessageQueued != null)
-                            SECS2MessageQueued(msg);
+                        try
+                        {
+                            if (SECS2MessageQueued != null)
+                                SECS2MessageQueued(msg);
+                        }
+                        catch (Exception e)
+                        {
+                            log.Fatal(e.Message, e);
+                        }
                     });
                 }
                 else
@@ -301,11 +308,19 @@ namespace Semi.Secs
                 {
                     ThreadPool.QueueUserWorkItem((s) =>
                     {
-                        //SECS2 Message입력 Naming... 기본형.
-                        OnSECS2NamingPreprocess(args.Secs2Message);
+                        try
+                        {
+                            //SECS2 Message입력 Naming... 기본형.
+                            OnSECS2NamingPreprocess(args.Secs2Message);
 
-                        if (SECS2MessageReceived != null)
-                            SECS2MessageReceived(args);
+                            if (SECS2MessageReceived != null)
+                                SECS2MessageReceived(args);
+                        }
+                        catch (Exception e)
+                        {
+                            MessageErrorCount++;
+                            log.Fatal(e.Message, e);
+                        }
                     });
                 }
                 else
@@ -358,8 +373,16 @@ namespace Semi.Secs
                 {
                     ThreadPool.QueueUserWorkItem((s) =>
                     {
-                        if (SECS2MessageSent != null)
-                            SECS2MessageSent(msg);
+                        try
+                        {
+                            if (SECS2MessageSent != null)
+                                SECS2MessageSent(msg);
+                        }
+                        catch (Exception e)
+                        {
+                            MessageErrorCount++;
+                            log.Fatal(e.Message, e);
+                        }
                     });
                 }
                 else
@@ -393,8 +416,15 @@ namespace Semi.Secs
                 {
                     ThreadPool.QueueUserWorkItem((s) =>
                     {
-                        if (SECS2MessageNack != null)
-                            SECS2MessageNack(args);
+                        try
+                        {
+                            if (SECS2MessageNack != null)
+                                SECS2MessageNack(args);
+                        }
+                        catch (Exception e)
+                        {
+                            log.Fatal(e.Message, e);
+                        }
                     });
                 }
                 else

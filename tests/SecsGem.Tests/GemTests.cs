@@ -87,10 +87,12 @@ namespace SecsGem.Tests
             using (var link = new Link())
             {
                 link.Eqp.m_listGemVID.Add(new GemDVar<int>(300, "LotCount", 4));
+                link.Eqp.m_listGemVID.Add(new GemSVar<byte[]>(301, "Raw", new byte[] { 1, 2 }));
 
                 var values = link.Query(1, 3, U4List(220, 999)).Secs2Data;
                 Assert.Equal("MDLN-1", values.SubList(0).GetString());
                 Assert.True(values.SubList(1).IsList() && values.SubList(1).Count == 0);
+                Assert.Equal(new byte[] { 1, 2 }, link.Query(1, 3, U4List(301)).Secs2Data.SubList(0).Elements<byte>());
 
                 var names = link.Query(1, 11, U4List(221)).Secs2Data.SubList(0);
                 Assert.Equal(221u, names.SubList(0).ElementAt<uint>(0));
@@ -258,6 +260,7 @@ namespace SecsGem.Tests
                 Assert.Equal((byte)eDRACK.Accept, Ack(link.Query(2, 33, Links(10, 220, 106))));
                 Assert.Equal((byte)eDRACK.AtLeastOneReportIDAlreadyDefined, Ack(link.Query(2, 33, Links(10, 221))));
                 Assert.Equal((byte)eDRACK.AtLeastOneVIDDoesNotExist, Ack(link.Query(2, 33, Links(11, 999))));
+                Assert.Equal((byte)eDRACK.AtLeastOneVIDDoesNotExist, Ack(link.Query(2, 33, Links(11, 106, 999))));
 
                 Assert.Equal((byte)eLRACK.Accepted, Ack(link.Query(2, 35, Links(1001, 10))));
                 Assert.Equal((byte)eLRACK.AtLeastOneCEIDAlreadyDefined, Ack(link.Query(2, 35, Links(1001, 10))));
@@ -633,6 +636,40 @@ namespace SecsGem.Tests
             Assert.Equal(new[] { "ObjID", "ProcessingCtrlSpec", "MtrlOutSpec", "ProcessOrderMgmt", "StartMethod" },
                 Enumerable.Range(0, attributes.Count).Select(i => attributes.SubList(i).SubList(0).GetString()));
             Assert.True(attributes.SubList(4).SubList(1).ElementAt<bool>(0));
+        }
+    }
+
+    [CollectionDefinition("LocalZone", DisableParallelization = true)]
+    public class LocalZoneCollection { }
+
+    /// <summary>
+    /// Runs alone: it sets this process's time zone to one that keeps daylight saving time today.
+    /// </summary>
+    [Collection("LocalZone")]
+    public class LocalZoneTests
+    {
+        [Fact]
+        public void TimeFormat2_GivesTheCurrentUtcOffset()
+        {
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            var zone = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin").IsDaylightSavingTime(DateTime.UtcNow) ? "Europe/Berlin" : "Australia/Sydney";
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                using (var link = new Link())
+                {
+                    link.Eqp.m_ecidTimeFormat.Data.Value = 2;
+                    var offset = "+" + TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).ToString(@"hh\:mm");
+                    Assert.EndsWith(offset, link.Query(2, 17, null).Secs2Data.GetString());
+                    Assert.EndsWith(offset, new ClockItem(5, "Clock", link.Eqp).Data.Value);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

@@ -59,6 +59,16 @@ namespace SecsGem.Tests
             }
         }
 
+        /// <summary>
+        /// Reads frames until the entity closes the connection.
+        /// </summary>
+        private static bool ClosedByEntity(Socket socket)
+        {
+            for (byte[] length; (length = Read(socket, 4)) != null; )
+                Read(socket, (int)BigEndianConverter.ToUInt32(length, 0));
+            return true;
+        }
+
         private static HSMSHeader Control(byte stype, uint system_bytes)
         {
             return new HSMSHeader { SessionID = 0xFFFF, SType = stype, SystemBytes = system_bytes };
@@ -176,6 +186,7 @@ namespace SecsGem.Tests
         {
             int port = Loopback.FreePort();
             var hsms = Loopback.ActiveHsms(port);
+            hsms.LinkTestPeriod = 1;
             try
             {
                 Assert.False(hsms.Open());
@@ -190,7 +201,11 @@ namespace SecsGem.Tests
                     var reply = Control(HSMSLib.STYPE_SELECT_RES, select.SystemBytes);
                     Send(peer, reply);
                     Assert.True(Loopback.WaitFor(() => hsms.IsSelected));
+
+                    peer.ReceiveTimeout = 15000;
+                    Assert.True(ClosedByEntity(peer));
                 }
+                Assert.True(Loopback.WaitFor(() => listener.Pending()));
                 listener.Stop();
             }
             finally
@@ -260,6 +275,11 @@ namespace SecsGem.Tests
                 Assert.Contains(queued, x => x.Header.SecsStream == 2);
                 Assert.Equal(new[] { true, false }, listening.ToArray());
                 Assert.Equal(new[] { HSMSLib.CONNECTED_NOT_SELECTED, HSMSLib.CONNECTED_SELECTED }, states.ConvertAll(x => (byte)x).ToArray());
+
+                active.UseNewThreadForCallbackEvent = true;
+                active.HSMSMessageQueued += x => throw new InvalidOperationException("subscriber");
+                Assert.True(active.Post(post));
+                Assert.True(Loopback.WaitFor(() => received.FindAll(x => x.Header.SecsStream == 5).Count == 2));
             }
             finally
             {
@@ -337,6 +357,28 @@ namespace SecsGem.Tests
             {
                 hsms.Close();
             }
+
+            int active_port = Loopback.FreePort();
+            var active = Loopback.ActiveHsms(active_port);
+            active.T7 = 1;
+            var listener = new TcpListener(IPAddress.Loopback, active_port);
+            listener.Start();
+            try
+            {
+                Assert.True(active.Open());
+                using (var peer = listener.AcceptSocket())
+                {
+                    peer.ReceiveTimeout = Loopback.Timeout;
+                    Expect(peer, HSMSLib.STYPE_SELECT_REQ);
+                    Assert.True(ClosedByEntity(peer));
+                }
+                Assert.True(Loopback.WaitFor(() => listener.Pending()));
+            }
+            finally
+            {
+                active.Close();
+                listener.Stop();
+            }
         }
 
         [Fact]
@@ -408,6 +450,11 @@ namespace SecsGem.Tests
                 var report = received.Find(x => x.Secs2Stream == 6).Secs2Data;
                 Assert.Equal("LotStart", report.SubList(1).ItemName);
                 Assert.Equal("LotReport", report.SubList(2).SubList(0).SubList(0).ItemName);
+
+                host.UseNewThreadForCallbackEvent = true;
+                host.SECS2MessageReceived += args => throw new InvalidOperationException("subscriber");
+                Assert.True(equipment.PostMessage(s6f11));
+                Assert.True(Loopback.WaitFor(() => host.MessageErrorCount == 1 && received.FindAll(x => x.Secs2Stream == 6).Count == 2));
             }
             finally
             {

@@ -84,6 +84,13 @@ namespace SecsGem.Tests
             Assert.Equal(2 + 2 + 6, bytes.Length);
 
             Assert.Equal("한글", Decode(bytes).GetString());
+
+            var euc_jp = new DataItemMultiChar("あ") { EncodingCode = eItemEncodingCode.EUC_JP }.GetBytes();
+            Assert.Equal(new byte[] { 0xA4, 0xA2 }, euc_jp[^2..]);
+            Assert.Equal("あ", Decode(euc_jp).GetString());
+            var euc_kr = new DataItemMultiChar("가") { EncodingCode = eItemEncodingCode.EUC_KR }.GetBytes();
+            Assert.Equal(new byte[] { 0xB0, 0xA1 }, euc_kr[^2..]);
+            Assert.Equal("가", Decode(euc_kr).GetString());
         }
 
         [Fact]
@@ -139,6 +146,8 @@ namespace SecsGem.Tests
             var numbers = new DataItemInt32();
             Assert.Equal(3, DataItemFactory.ConvertStringToItem(numbers, eItemFormatCodes.Int32, "1, 2\t-3"));
             Assert.Equal(new[] { 1, 2, -3 }, numbers);
+
+            Assert.Null(eItemFormatCodes.JIS8.CreateInstance("x"));
         }
 
         [Fact]

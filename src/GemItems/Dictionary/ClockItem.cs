@@ -23,9 +23,9 @@ namespace Semi.Gem.Dictionary
                         break;
                     case 2:
                         base.Data.Value = string.Format("{0}{1}{2:00}:{3:00}", dtNow.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
-                            TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds >= 0 ? "+" : "-",
-                            Math.Abs(TimeZoneInfo.Local.BaseUtcOffset.Hours),
-                            Math.Abs(TimeZoneInfo.Local.BaseUtcOffset.Minutes));
+                            TimeZoneInfo.Local.GetUtcOffset(dtNow).TotalSeconds >= 0 ? "+" : "-",
+                            Math.Abs(TimeZoneInfo.Local.GetUtcOffset(dtNow).Hours),
+                            Math.Abs(TimeZoneInfo.Local.GetUtcOffset(dtNow).Minutes));
                         break;
                 }
                 return base.Data;

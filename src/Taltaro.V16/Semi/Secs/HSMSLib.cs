@@ -625,7 +625,8 @@ namespace Semi.Secs
 			{
 				log.Info("HSMS Close Current Session : Active Mode");
 				m_bReqCloseCurrentSession = true;
-				this.Close();
+				this.KillBasicTimer();
+				this.CloseSocket();
 			}
 			else
 			{
@@ -866,6 +867,7 @@ namespace Semi.Secs
 			this.m_threadRcv.Start();
 			this.SelectReq();
 			this.SendThreadSubLoop();
+			this.CloseCurrentSession();
  
 			log.Info("Finish RunThreadActive()");
 		}
@@ -1788,7 +1790,14 @@ namespace Semi.Secs
 				{
 					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
 					{
-						if(ConnectionStateChanged != null) ConnectionStateChanged(prev_state, next_state);
+						try
+						{
+							if(ConnectionStateChanged != null) ConnectionStateChanged(prev_state, next_state);
+						}
+						catch(Exception err)
+						{
+							log.Fatal(err.Message, err);
+						}
 					}));
 				}
 				else
@@ -1813,7 +1822,14 @@ namespace Semi.Secs
 				{
 					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
 					{
-						if(HSMSMessageRejected != null) HSMSMessageRejected(rejected);
+						try
+						{
+							if(HSMSMessageRejected != null) HSMSMessageRejected(rejected);
+						}
+						catch(Exception err)
+						{
+							log.Fatal(err.Message, err);
+						}
 					}));
 				}
 				else
@@ -1838,7 +1854,14 @@ namespace Semi.Secs
 				{
 					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
 					{
-						if(HSMSTimeOutOccured != null) HSMSTimeOutOccured(type, nTimeSec, hd);
+						try
+						{
+							if(HSMSTimeOutOccured != null) HSMSTimeOutOccured(type, nTimeSec, hd);
+						}
+						catch(Exception err)
+						{
+							log.Fatal(err.Message, err);
+						}
 					}));
 				}
 				else
@@ -1883,7 +1906,14 @@ namespace Semi.Secs
 				{
 					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
 					{
-						if(HSMSMessageReceived != null) HSMSMessageReceived(args);
+						try
+						{
+							if(HSMSMessageReceived != null) HSMSMessageReceived(args);
+						}
+						catch(Exception err)
+						{
+							log.Fatal(err.Message, err);
+						}
 					}));
 				}
 				else
@@ -1925,7 +1955,14 @@ namespace Semi.Secs
 				{
 					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
 					{
-						if(HSMSMessageSent != null) HSMSMessageSent(msg);
+						try
+						{
+							if(HSMSMessageSent != null) HSMSMessageSent(msg);
+						}
+						catch(Exception err)
+						{
+							log.Fatal(err.Message, err);
+						}
 					}));
 				}
 				else
@@ -1950,7 +1987,14 @@ namespace Semi.Secs
 				{
 					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
 					{
-						if(HSMSMessageQueued != null) HSMSMessageQueued(msg);
+						try
+						{
+							if(HSMSMessageQueued != null) HSMSMessageQueued(msg);
+						}
+						catch(Exception err)
+						{
+							log.Fatal(err.Message, err);
+						}
 					}));
 				}
 				else

@@ -2,6 +2,10 @@ namespace Semi.Secs.Items
 {
     public static class ItemEncodingCodeHelper
     {
+        static ItemEncodingCodeHelper()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
         public static System.Text.Encoding GetCurrentEncoding(this eItemEncodingCode code)
         {
             switch(code)
@@ -12,8 +16,8 @@ namespace Semi.Secs.Items
                 case eItemEncodingCode.ISO8859_1:               return System.Text.Encoding.GetEncoding("iso-8859-1");
                 case eItemEncodingCode.ISO8859_11:              return System.Text.Encoding.GetEncoding("iso-8859-11");
                 case eItemEncodingCode.ShiftJIS:                return System.Text.Encoding.GetEncoding("shift_jis");
-                case eItemEncodingCode.EUC_JP:                  return System.Text.Encoding.GetEncoding("iso-2022-jp");
-                case eItemEncodingCode.EUC_KR:                  return System.Text.Encoding.GetEncoding("iso-2022-kr");
+                case eItemEncodingCode.EUC_JP:                  return System.Text.Encoding.GetEncoding("euc-jp");
+                case eItemEncodingCode.EUC_KR:                  return System.Text.Encoding.GetEncoding("euc-kr");
                 case eItemEncodingCode.SimplifiedChineseGB:     return System.Text.Encoding.GetEncoding("gb2312");
                 case eItemEncodingCode.SimplifiedChineseEUC_CN: return System.Text.Encoding.GetEncoding("EUC-CN");
                 case eItemEncodingCode.TraditionalChineseBig5:  return System.Text.Encoding.GetEncoding("big5");
@@ -255,7 +259,8 @@ namespace Semi.Secs.Items
             }
 
             var item = code.CreateInstance();
-            item.AddItem(arg);
+            if (item != null)
+                item.AddItem(arg);
             return item;
         }
     }

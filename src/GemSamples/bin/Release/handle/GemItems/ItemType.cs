@@ -57,7 +57,7 @@ namespace Semi.Gem.Item
             switch (PreferredType)
             {
                 case eItemFormatCodes.Binary:
-                    di = new DataItemBinary(System.Convert.ToByte(_ValueObject));
+                    di = new DataItemBinary(_ValueObject as byte[] ?? new[] { System.Convert.ToByte(_ValueObject) });
                     break;
                 case eItemFormatCodes.Boolean:
                     di = new DataItemBoolean(System.Convert.ToBoolean(_ValueObject));
