@@ -977,11 +977,13 @@ namespace Semi.Gem
                                 ascii_item = new DataItemASCII(System.DateTime.Now.ToString("yyyyMMddHHmmssff"));
                                 break;
                             case 2:
+                                System.DateTime dtNow = System.DateTime.Now;
+                                TimeSpan utcOffset = TimeZoneInfo.Local.GetUtcOffset(dtNow);
                                 ascii_item = new DataItemASCII(string.Format("{0}{1}{2:00}:{3:00}",
-                                    System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
-                                    (System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now) >= TimeSpan.Zero ? "+" : "-"),
-                                    System.Math.Abs(TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).Hours),
-                                    System.Math.Abs(TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).Minutes)));
+                                    dtNow.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
+                                    (utcOffset >= TimeSpan.Zero ? "+" : "-"),
+                                    System.Math.Abs(utcOffset.Hours),
+                                    System.Math.Abs(utcOffset.Minutes)));
                                 break;
                             default:
                                 ascii_item = new DataItemASCII();

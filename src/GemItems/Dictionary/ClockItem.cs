@@ -22,10 +22,11 @@ namespace Semi.Gem.Dictionary
                         base.Data.Value = dtNow.ToString("yyyyMMddHHmmssff");
                         break;
                     case 2:
+                        TimeSpan utcOffset = TimeZoneInfo.Local.GetUtcOffset(dtNow);
                         base.Data.Value = string.Format("{0}{1}{2:00}:{3:00}", dtNow.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
-                            TimeZoneInfo.Local.GetUtcOffset(dtNow).TotalSeconds >= 0 ? "+" : "-",
-                            Math.Abs(TimeZoneInfo.Local.GetUtcOffset(dtNow).Hours),
-                            Math.Abs(TimeZoneInfo.Local.GetUtcOffset(dtNow).Minutes));
+                            utcOffset.TotalSeconds >= 0 ? "+" : "-",
+                            Math.Abs(utcOffset.Hours),
+                            Math.Abs(utcOffset.Minutes));
                         break;
                 }
                 return base.Data;
