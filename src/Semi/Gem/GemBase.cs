@@ -725,7 +725,7 @@ namespace Semi.Gem
                     {
                         if (secs_msg.Secs2Data != null && secs_msg.Secs2Data.Count >= 1)
                         {
-                            byte nCRACK = IDataItemHelper.ElementAt<byte>(IDataItemHelper.ElementAt2<IDataItem>(secs_msg.Secs2Data, 0), 0);
+                            byte nCRACK = IDataItemHelper.ElementAt<byte>(IDataItemHelper.ElementAt<IDataItem>(secs_msg.Secs2Data, 0), 0);
                             if (nCRACK == 0)
                             {
                                 svidControlState.Data.Value = eControlState.Remote;
@@ -2021,7 +2021,7 @@ namespace Semi.Gem
                                 {
                                     alarm_listdata.Add(new DataList
                                 {
-                                    alarms.GetAcitveCode(),
+                                    alarms.GetActiveCode(),
                                     alarms.m_nALID.Convert(),
                                     alarms.m_strALTX.Convert(),
                                 });
@@ -2041,7 +2041,7 @@ namespace Semi.Gem
                             {
                                 sub_lst.Add(new DataList
                                 {
-                                    alarms.GetAcitveCode(),
+                                    alarms.GetActiveCode(),
                                     alarms.m_nALID.Convert(),
                                     alarms.m_strALTX.Convert(),
                                 });
@@ -2618,7 +2618,7 @@ namespace Semi.Gem
                     bool bPassAble = false;
                     if (req.Secs2Stream == 6 && (nFunction == 11 || nFunction == 13))
                     {
-                        bPassAble = (req.Secs2Data.ElementAt2<IDataItem>(1).ElementAt<uint>(0) == this.ControlStateOffLine.m_nID.Value);
+                        bPassAble = (req.Secs2Data.ElementAt<IDataItem>(1).ElementAt<uint>(0) == this.ControlStateOffLine.m_nID.Value);
                     }
 
                     if (bPassAble == false && req.IsAllowedToTransmitForOfflineMode() == false)

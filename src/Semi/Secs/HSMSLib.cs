@@ -28,7 +28,7 @@ namespace Semi.Secs
 		/// <summary>
 		/// HSMS 메시지 핸들러.
 		/// </summary>
-		public delegate void HSMSMessageHandler(HSMSMessage rejected);
+		public delegate void HSMSMessageHandler(HSMSMessage message);
 		/// <summary>
 		/// HSMS 메시지 수신 핸들러.
 		/// </summary>
@@ -1404,7 +1404,7 @@ namespace Semi.Secs
 				return ms.ToArray();
 			}
 		}
-		protected UInt32 ReasStreamAsUInt32MSB()
+		protected UInt32 ReadStreamAsUInt32MSB()
 		{
 			// to read int(Big Endian) through little endian environment.
 			int len = 4;
@@ -1521,7 +1521,7 @@ namespace Semi.Secs
 			}
 	        
 			int nTot = 4;
-			uint rlen = ReasStreamAsUInt32MSB(); 
+			uint rlen = ReadStreamAsUInt32MSB(); 
 
 			if(rlen < 10)
 			{
@@ -2234,7 +2234,7 @@ namespace Semi.Secs
 		/// <summary>
 		/// Deselect 를 패킷.
 		/// </summary>
-		public void DeelectReq()
+		public void DeselectReq()
 		{
 			log.Info("Send Deselect Request.");
 			HSMSMessage msg = new HSMSMessage();

@@ -464,11 +464,11 @@ namespace Semi.Secs
                     var item2 = m.Secs2Data.ElementAt<DataList>(2);
                     for (int i = 0; i < item2.Count; i++)
                     {
-                        var item3 = item2.ElementAt2<DataList>(i);
+                        var item3 = item2.ElementAt<DataList>(i);
                         if (item3.Count == 2 && (item3.ItemName == null || item3.ItemName.Length == 0))
                         {
                             //RPTID 
-                            var rptid_item = item3.ElementAt2<IDataItem>(0);
+                            var rptid_item = IDataItemHelper.ElementAt<IDataItem>(item3, 0);
 
                             uint rptid = rptid_item.ElementAt<uint>(0);
                             var rptidmeta = MetaReportNames.FirstOrDefault(x => x.ID == rptid);

@@ -44,7 +44,7 @@ namespace Semi.Gem.Item
         }
         public GemAlarm(GemBase gem, uint alid, eALCD code, string text) : this(gem, alid, (int)code, text) { }
 
-        public virtual DataItemBinary GetAcitveCode()
+        public virtual DataItemBinary GetActiveCode()
         {
             byte cused = m_bActived.Value ? (byte)0x80 : (byte)0x00;
             DataItemBinary diBinary = new DataItemBinary(new byte[] {(byte)(m_cALCD.Value | cused)});
@@ -64,7 +64,7 @@ namespace Semi.Gem.Item
                 s5f1.SetData(
                     new DataList()
                     {
-                        GetAcitveCode(),//ALCD,
+                        GetActiveCode(),//ALCD,
                         m_nALID.Convert(),   //ALID
                         m_strALTX.Convert()  //ALTX
                     });

@@ -11,10 +11,10 @@ public static class DataItemMessageFormat
         if (ConvertMessageToItem(message, 0, message.Length - 1, out item) == -1) return null;
         return item;
     }
-    public static int ConvertMessageToItem(string pre_mesasge, int start_index, int end_index, out IDataItem item)
+    public static int ConvertMessageToItem(string pre_message, int start_index, int end_index, out IDataItem item)
     {
-        while(pre_mesasge[start_index] != '<' && start_index + 2< end_index) start_index++;
-        string message = pre_mesasge.Substring(start_index, end_index - start_index + 1);
+        while(pre_message[start_index] != '<' && start_index + 2< end_index) start_index++;
+        string message = pre_message.Substring(start_index, end_index - start_index + 1);
         item = null;
         if(message.Length <3)
         {
@@ -66,7 +66,7 @@ public static class DataItemMessageFormat
                 int new_progress_idx = message.IndexOf('<', old_start_idx);
 
                 IDataItem sub_item = null;
-                int dist = ConvertMessageToItem(pre_mesasge, start_index + new_progress_idx, end_index, out sub_item);
+                int dist = ConvertMessageToItem(pre_message, start_index + new_progress_idx, end_index, out sub_item);
                 if (dist == -1) return -1;
                 old_start_idx = new_progress_idx + dist;
 

@@ -338,7 +338,7 @@ namespace Semi.Secs.Items
         /// <typeparam name="T"> C# Type </typeparam>
         /// <param name="index"> index </param>
         /// <returns>실제 사용하는 데이터 타입을 반환합니다. </returns>
-        public static T GetValuet<T>(this IDataItem item, int index = 0)
+        public static T GetValue<T>(this IDataItem item, int index = 0)
         {
             var obj = item.ElementAt(index);
             if(obj != null && obj is System.IConvertible)
@@ -353,29 +353,6 @@ namespace Semi.Secs.Items
             {
                 var ditem = obj as IDataItem;
                 obj = ditem.ElementAt<T>(0);
-            }
-            return (T)obj;
-        }
-
-        /// <summary>
-        /// SECSItem 을 GemVar 등의 데이터로 변환할 때 호출합니다.
-        ///  Host 가 Equipment 로 보낸 Primitive Type 은,
-        ///  원래의 Item을 보전해야 할 필요가 없으므로,
-        ///  엔코딩하지 않은 값 그대로 가져 옵니다.
-        /// </summary>
-        /// <typeparam name="T"> C# Type </typeparam>
-        /// <param name="index"> index </param>
-        /// <returns>실제 사용하는 데이터 타입을 반환합니다. </returns>
-        public static T ElementAt2<T>(this IDataItem item, int index = 0)
-        {
-            var obj = item.ElementAt(index);
-            if(obj != null && obj is System.IConvertible)
-            {
-                obj = System.Convert.ChangeType(obj, typeof(T));
-                if(obj == null)
-                {
-                    throw new System.InvalidCastException();
-                }
             }
             return (T)obj;
         }

@@ -73,7 +73,7 @@ namespace Semi.Secs.Items
 
         string ItemName { set; get; }
 
-        string ToStringAt(int idnex);
+        string ToStringAt(int index);
     }
 
     //==============================================================================
