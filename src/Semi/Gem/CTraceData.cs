@@ -50,9 +50,8 @@ namespace Semi.Gem {
                     int.Parse(strSamplingPeriod.Substring(4, 2)));
             }
             catch (Exception ex) {
-                CTraceException ret = new CTraceException(eTIAACK.InvalidPeriod,
+                throw new CTraceException(eTIAACK.InvalidPeriod,
                     "Sampling Period Parsing Error : {0}", ex.Message);
-                throw ret;
             }
             if (SamplePeriod.TotalSeconds < 10)
                 throw new CTraceException(eTIAACK.InvalidPeriod, "Sample period is too small : {0}sec, Minimum 10 seconds", SamplePeriod.TotalSeconds);

@@ -568,7 +568,6 @@ namespace Semi.Gem
         protected virtual void OnStream01Received(SECS2MessageEventArgs args)
         {
             SECS2Message secs_msg = args.Secs2Message;
-            HSMSMessage hsms_msg = args.Message;
             IDataItem recv_data = secs_msg.Secs2Data;
 
             SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
@@ -1280,7 +1279,7 @@ namespace Semi.Gem
                                     }
                                 }
 
-                                if ((byte)eDRACKCode != 0)
+                                if (eDRACKCode != eDRACK.Accept)
                                 {
                                     log.InfoFormat("Gem Defined S2F33 Is Rejected. Ack[{0}]", eDRACKCode);
                                     rep_msg.SetData(new DataItemBinary(new byte[] { (byte)eDRACKCode, }));
@@ -1442,7 +1441,7 @@ namespace Semi.Gem
                                     }
                                 }
 
-                                if ((byte)eLRACKCode != 0)
+                                if (eLRACKCode != eLRACK.Accepted)
                                 {
                                     log.InfoFormat("Gem Defined S2F35 Is Rejected. Ack[{0}]", eLRACKCode);
                                     rep_msg.SetData(new DataItemBinary(new byte[] { (byte)eLRACKCode, }));
@@ -1713,7 +1712,7 @@ namespace Semi.Gem
                 if (Tr.IsMadeGroup == false)
                     return false;
 
-                var bSended = ReportS6F1TraceData(Tr);
+                ReportS6F1TraceData(Tr);
 
                 if(Tr.IsCompleted)
                 {
@@ -1750,7 +1749,6 @@ namespace Semi.Gem
         protected virtual void OnStream03Received(SECS2MessageEventArgs args)
         {
             SECS2Message secs_msg = args.Secs2Message;
-            HSMSMessage hsms_msg = args.Message;
             IDataItem recv_data = secs_msg.Secs2Data;
 
             SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
@@ -1780,7 +1778,7 @@ namespace Semi.Gem
                             if (cos3_list == null || cos3_list.Count != 6)
                                 throw new HostExceptionIllegalDataS9F7("");
                             int step = 0;
-                            foreach (var item in cos3_list as DataList)
+                            foreach (var item in cos3_list)
                             {
                                 DataList cosxx_list = item as DataList;
                                 if (cosxx_list == null)
@@ -1835,7 +1833,7 @@ namespace Semi.Gem
                                     if (cosslot_list.ElementAt<DataItemASCII>(0).GetString() == "SLOT_DATA")
                                     {
                                         DataList slot_lists = cosslot_list.ElementAt<DataList>(1);
-                                        foreach (var slot_item in slot_lists as DataList)
+                                        foreach (var slot_item in slot_lists)
                                         {
                                             SlotDataItem item1 = new SlotDataItem();
                                             if (!slot_item.IsList() || slot_item.Count != 7)
@@ -1896,7 +1894,6 @@ namespace Semi.Gem
         protected virtual void OnStream05Received(SECS2MessageEventArgs args)
         {
             SECS2Message secs_msg = args.Secs2Message;
-            HSMSMessage hsms_msg = args.Message;
             IDataItem recv_data = secs_msg.Secs2Data;
 
             SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
@@ -1916,7 +1913,7 @@ namespace Semi.Gem
                                 bool result = true;
                                 for (int i = 0; i < item.Count; i++)
                                 {
-                                    int alid = (int)item.ElementAt<int>(i);
+                                    int alid = item.ElementAt<int>(i);
                                     GemAlarm alarms = m_listGemAlarms.FirstOrDefault(x => x.m_nALID.Value == alid);
                                     if (alarms == null)
                                     {
@@ -1934,7 +1931,7 @@ namespace Semi.Gem
                                 // individually when individual alarms are activated or cleared.                   
                                 for (int i = 0; i < item.Count; i++)
                                 {
-                                    int alid = (int)item.ElementAt<int>(i);
+                                    int alid = item.ElementAt<int>(i);
                                     GemAlarm alarms = m_listGemAlarms.FirstOrDefault(x => x.m_nALID.Value == alid);
                                     if (alarms != null)
                                     {
@@ -2061,10 +2058,6 @@ namespace Semi.Gem
         protected virtual void OnStream06Received(SECS2MessageEventArgs args)
         {
             SECS2Message secs_msg = args.Secs2Message;
-            HSMSMessage hsms_msg = args.Message;
-            IDataItem recv_data = secs_msg.Secs2Data;
-
-            SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
             switch (secs_msg.Secs2Function)
             {
                 case 2: /* event report ack */ break;
@@ -2078,7 +2071,6 @@ namespace Semi.Gem
         protected virtual void OnStream10Received(SECS2MessageEventArgs args)
         {
             SECS2Message secs_msg = args.Secs2Message;
-            HSMSMessage hsms_msg = args.Message;
             IDataItem recv_data = secs_msg.Secs2Data;
 
             SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
@@ -2098,7 +2090,7 @@ namespace Semi.Gem
                             else
                             {
                                 string stext = IDataItemHelper.GetString(text);
-                                TerminalMessage tm = new TerminalMessage((int)TID, stext, true);
+                                TerminalMessage tm = new TerminalMessage(TID, stext, true);
                                 OnTerminalMessageReceived(tm);
                             }
 
@@ -2122,7 +2114,6 @@ namespace Semi.Gem
         protected virtual void OnStream14Received(SECS2MessageEventArgs args)
         {
             SECS2Message secs_msg = args.Secs2Message;
-            HSMSMessage hsms_msg = args.Message;
             IDataItem recv_data = secs_msg.Secs2Data;
 
             SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
@@ -2193,7 +2184,6 @@ namespace Semi.Gem
         protected virtual void OnStream16Received(SECS2MessageEventArgs args)
         {
             SECS2Message secs_msg = args.Secs2Message;
-            HSMSMessage hsms_msg = args.Message;
             IDataItem recv_data = secs_msg.Secs2Data;
 
             SECS2Message rep_msg = SECS2Message.CreateResponseMessage(args.Secs2Message);
@@ -2337,7 +2327,7 @@ namespace Semi.Gem
 
             if (ecids == null || ecids.Count == 0)
             {
-                ecids = m_listGemECID.Select(x => (uint)x.GetID().ValueAs<UInt32>()).ToList();
+                ecids = m_listGemECID.Select(x => x.GetID().ValueAs<UInt32>()).ToList();
             }
 
             for (int i = 0; i < ecids.Count; i++)
@@ -2687,7 +2677,7 @@ namespace Semi.Gem
                             IGemConstant ecidItem = m_listGemECID.FirstOrDefault(x => x.GetID().Value == vids[j]);
                             if (ecidItem != null)
                             {
-                                reportObj.VIDs.Add((IGemVar)ecidItem);
+                                reportObj.VIDs.Add(ecidItem);
                             }
                             else
                             {

@@ -1149,7 +1149,7 @@ namespace Semi.Secs
 				this.m_SentMsgQueueAsyncKey.WaitOne();
 				if(m_SentMsgQueue.Count > 0)
 				{ 
-					chk = (HSMSMessage)m_SentMsgQueue[0];
+					chk = m_SentMsgQueue[0];
 				}
 				this.m_SentMsgQueueAsyncKey.Set();
 
@@ -1303,8 +1303,7 @@ namespace Semi.Secs
 				return null;
 
 			// 응답 메시지 체크.
-			HSMSMessage rc = Query(req.Header, timeout_ms);
-			return rc;
+			return Query(req.Header, timeout_ms);
 		}
 		/// <summary>
 		/// 응답 메시지를 확인.
@@ -2056,7 +2055,7 @@ namespace Semi.Secs
 			{
 				if(m_SentMsgQueue[i] != null && m_SentMsgQueue[i].Header != null && m_SentMsgQueue[i].Header.SystemBytes == sent_system_bytes)
 				{
-					rc = (HSMSMessage)m_SentMsgQueue[i];
+					rc = m_SentMsgQueue[i];
 					break;
 				}
 			}
@@ -2104,7 +2103,7 @@ namespace Semi.Secs
 				if(m_RecvMsgQueue[i] != null && m_RecvMsgQueue[i].Header != null && m_RecvMsgQueue[i].Header.SystemBytes == sent_system_bytes
 					&& (!response_only || m_RecvMsgQueue[i].Header.IsResponseMessage))
 				{
-					rc = (HSMSMessage)m_RecvMsgQueue[i];
+					rc = m_RecvMsgQueue[i];
 					break;
 				}
 			}

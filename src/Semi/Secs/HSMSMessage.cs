@@ -98,8 +98,7 @@ namespace Semi.Secs
         /// <returns></returns>
         public byte[] GetMessageLength()
         {
-            byte[] abResult = BigEndianConverter.GetBytes(m_MessageLength);
-            return abResult;
+            return BigEndianConverter.GetBytes(m_MessageLength);
         }
 
         /// <summary>
@@ -121,8 +120,7 @@ namespace Semi.Secs
         /// <returns></returns>
         public double GetElapseTime()
         {
-            double nElapsed = DateTime.Now.Subtract(CreatedTime).TotalSeconds;
-            return nElapsed;
+            return DateTime.Now.Subtract(CreatedTime).TotalSeconds;
         }
 
 

@@ -173,8 +173,7 @@ namespace Semi.Secs
                 HSMSMessage resp = m_HsmsLib.Query(secs_req.Header, timeout);
                 if (resp != null)
                 {
-                    SECS2Message resp_secs2 = new SECS2Message(resp);
-                    return resp_secs2;
+                    return new SECS2Message(resp);
                 }
             }
 

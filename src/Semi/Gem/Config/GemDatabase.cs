@@ -138,8 +138,7 @@ namespace Semi.Gem.Config
 
             foreach (DataRow row in m_db.Tables["ReportLink"].Rows)
             {
-                var nReportID = row["ReportID"];
-                uint id = (uint)Convert.ChangeType(nReportID, typeof(uint));
+                uint id = (uint)Convert.ChangeType(row["ReportID"], typeof(uint));
 
                 string strVIDs = (string)Convert.ChangeType(row["VID"], typeof(string));
 
@@ -190,12 +189,10 @@ namespace Semi.Gem.Config
             {
                 GemDefineEventLinkData eventLink = new GemDefineEventLinkData();
 
-                object nEventID = row["EventID"];
-                uint id = (uint)Convert.ChangeType(nEventID, typeof(uint));
+                uint id = (uint)Convert.ChangeType(row["EventID"], typeof(uint));
                 eventLink.m_nID = id;
 
-                object nEnable = row["Enabled"];
-                bool enable = (bool)Convert.ChangeType(nEnable, typeof(bool));
+                bool enable = (bool)Convert.ChangeType(row["Enabled"], typeof(bool));
                 eventLink.m_bEnabled = enable;
 
                 string sReportID = row["ReportID"].ToString();
@@ -246,11 +243,9 @@ namespace Semi.Gem.Config
 
             foreach (DataRow row in m_db.Tables["ECID"].Rows)
             {
-                var _ecid = row["ECID"];
-                uint des_ecid = (uint)Convert.ChangeType(_ecid, typeof(uint));
+                uint des_ecid = (uint)Convert.ChangeType(row["ECID"], typeof(uint));
 
-                object _value = row["Value"];
-                string des_value = (string)Convert.ChangeType(_value, typeof(string));
+                string des_value = (string)Convert.ChangeType(row["Value"], typeof(string));
 
                 GemEqpConstantData ecid = new GemEqpConstantData();
                 ecid.m_nECID = des_ecid;

@@ -52,12 +52,12 @@ namespace Semi.Gem.Item
                 new DataList()
                 {                       
                     new DataItemASCII("ProcessOrderMgmt"),//sub-spec
-                    new DataItemUInt8((byte)ProcessOrderMgmt),   //processOrderMgmt
+                    new DataItemUInt8(ProcessOrderMgmt),   //processOrderMgmt
                 },
                 new DataList()
                 {
                     new DataItemASCII("StartMethod"),//start_method
-                    new DataItemBoolean((bool)StartMethod),
+                    new DataItemBoolean(StartMethod),
                 },
             };
 

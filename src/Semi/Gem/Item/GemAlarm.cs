@@ -47,8 +47,7 @@ namespace Semi.Gem.Item
         public virtual DataItemBinary GetActiveCode()
         {
             byte cused = m_bActived.Value ? (byte)0x80 : (byte)0x00;
-            DataItemBinary diBinary = new DataItemBinary(new byte[] {(byte)(m_cALCD.Value | cused)});
-            return diBinary;
+            return new DataItemBinary(new byte[] {(byte)(m_cALCD.Value | cused)});
         }
 
         /// <summary>

@@ -148,7 +148,6 @@ public static class DataItemMessageFormat
                     var si = item.SubList(i);
                     if(si == null)
                     {
-                        var subitem = item.ElementAt(i);
                         log.ErrorFormat("SubItem is not type of IDataItem. Parent Information Follow below\r\n" +
                             "Name : {0}\r\nDataType : {1}\r\nHeader : {2}\r\nValue : {3}", item.ItemName, item.Header.ItemFormat, item.Header.ToString(), Utils.Helper.GetFormattedHexString(item.GetBytes()));
 
@@ -235,10 +234,7 @@ public class DataItemMultiChar : DataItem<char>
     }
     protected override byte[] ConvertBodyHeaderToBytes()
     {
-        short val = (short)EncodingCode;
-        byte[] arr = Utils.BigEndianConverter.GetBytes(val);
-        
-        return arr;
+        return Utils.BigEndianConverter.GetBytes((short)EncodingCode);
     }
 
 
@@ -270,9 +266,7 @@ public class DataItemMultiChar : DataItem<char>
     {
         var encoding = ItemEncodingCodeHelper.GetCurrentEncoding(EncodingCode);
         System.Diagnostics.Trace.Assert(encoding != null);
-        var arr = encoding.GetBytes(new char[] { val });
-   
-        return arr;
+        return encoding.GetBytes(new char[] { val });
     }
     static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(DataItemMultiChar));
 }
@@ -294,9 +288,7 @@ public class DataItemUInt16 : DataItem<UInt16>
     }
     protected override byte[] ConvertItemToBytes(UInt16 val)
     {
-        var arr = Utils.BigEndianConverter.GetBytes(val);
-
-        return arr;
+        return Utils.BigEndianConverter.GetBytes(val);
     }
 }
 public class DataItemUInt32 : DataItem<UInt32>
@@ -318,9 +310,7 @@ public class DataItemUInt32 : DataItem<UInt32>
     }
     protected override byte[] ConvertItemToBytes(UInt32 val)
     {
-        var arr = Utils.BigEndianConverter.GetBytes(val);
-
-        return arr;
+        return Utils.BigEndianConverter.GetBytes(val);
     }
 }
 public class DataItemUInt64 : DataItem<UInt64>
@@ -341,8 +331,7 @@ public class DataItemUInt64 : DataItem<UInt64>
     }
     protected override byte[] ConvertItemToBytes(UInt64 val)
     {
-        var arr = Utils.BigEndianConverter.GetBytes(val);
-        return arr;
+        return Utils.BigEndianConverter.GetBytes(val);
     }
 }
 public class DataItemUInt8 : DataItem<Byte>
@@ -383,15 +372,11 @@ public class DataList : DataItem<IDataItem>
 
             throw new System.InvalidOperationException() ;
         }
-        int v = val.FromBytes(arr, start_idx);
-
-        return v;
+        return val.FromBytes(arr, start_idx);
     }
     protected override byte[] ConvertItemToBytes(IDataItem val)
     {
-        var arr = val.GetBytes();
-
-        return arr;
+        return val.GetBytes();
     }
 }
 }

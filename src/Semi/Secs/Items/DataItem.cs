@@ -56,8 +56,7 @@ namespace Semi.Secs.Items
                 var header = Header.GetBytes();
                 bytes.InsertRange(0, header);
 
-                var ret = bytes.ToArray();
-                return ret;
+                return bytes.ToArray();
             }
             catch (Exception e)
             {
@@ -159,8 +158,7 @@ namespace Semi.Secs.Items
                 return -1;
             }
 
-            var item_len = Header.Length / itemSize;
-            return item_len;
+            return Header.Length / itemSize;
         }
 
 
@@ -196,16 +194,14 @@ namespace Semi.Secs.Items
 
         public bool AddItem(object obj)
         {
-            var is_ = obj is T;
             T val = default(T);
-            if (is_)
+            if (obj is T)
             {
                 val = (T)obj;
             }
             else if (obj is IConvertible)
             {
-                var new_obj = Convert.ChangeType(obj, typeof(T));
-                val = (T)new_obj;
+                val = (T)Convert.ChangeType(obj, typeof(T));
             }
 
             if(val != null)

@@ -26,8 +26,7 @@ namespace Semi.Secs.Items
 
         protected override byte[] ConvertItemToBytes(char val)
         {
-            var bytes = new byte[] { (byte)val };
-            return bytes;
+            return new byte[] { (byte)val };
         }
 
         public string GetAsString()

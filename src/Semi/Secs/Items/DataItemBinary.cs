@@ -14,14 +14,13 @@ namespace Semi.Secs.Items
 
         protected override int ConvertBytesToItem(byte[] arr, int start_idx, out byte val)
         {
-            val = (byte)arr[start_idx];
+            val = arr[start_idx];
             return 1;
         }
 
         protected override byte[] ConvertItemToBytes(byte val)
         {
-            var bytes = new byte[] { val };
-            return bytes;
+            return new byte[] { val };
         }
     }
 }

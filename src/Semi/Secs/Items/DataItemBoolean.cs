@@ -20,8 +20,7 @@ namespace Semi.Secs.Items
 
         protected override byte[] ConvertItemToBytes(bool val)
         {
-            var bytes = new byte[] { (byte)(val ? 1 : 0)};
-            return bytes;
+            return new byte[] { (byte)(val ? 1 : 0)};
         }
     }
 }

@@ -26,9 +26,8 @@ namespace Semi.Secs.Items
                 return null;
             }
 
-            var code = (eItemFormatCodes)DataItemHeader.GetItemFormat(bytes, start_index);
-            var ret = ItemFormatCodeHelper.CreateInstance(code);
-            return ret;
+            var code = DataItemHeader.GetItemFormat(bytes, start_index);
+            return ItemFormatCodeHelper.CreateInstance(code);
         }
 
         public static string ConvertObjectToString(eItemFormatCodes fmt, IDataItem item)

@@ -22,8 +22,7 @@ namespace Semi.Secs.Items
 
         protected override byte[] ConvertItemToBytes(double val)
         {
-            var bytes = BigEndianConverter.GetBytes(val);
-            return bytes;
+            return BigEndianConverter.GetBytes(val);
         }
     }
 }

@@ -94,8 +94,7 @@ namespace Semi.Secs.Items
 
         public static eItemFormatCodes GetItemFormat(byte[] header, int start_index)
         {
-            var ret = (eItemFormatCodes)(byte)(header[start_index] >> 2);
-            return ret;
+            return (eItemFormatCodes)(byte)(header[start_index] >> 2);
         }
     }
 }

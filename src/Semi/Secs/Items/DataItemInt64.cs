@@ -17,14 +17,13 @@ namespace Semi.Secs.Items
 
         protected override int ConvertBytesToItem(byte[] arr, int start_idx, out Int64 val)
         {
-            val = (Int64)BigEndianConverter.ToInt64(arr, start_idx);
+            val = BigEndianConverter.ToInt64(arr, start_idx);
             return 8;
         }
 
         protected override byte[] ConvertItemToBytes(Int64 val)
         {
-            var bytes = BigEndianConverter.GetBytes(val);
-            return bytes;
+            return BigEndianConverter.GetBytes(val);
         }
     }
 }

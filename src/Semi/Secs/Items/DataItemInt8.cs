@@ -20,8 +20,7 @@ namespace Semi.Secs.Items
 
         protected override byte[] ConvertItemToBytes(sbyte val)
         {
-            var bytes = new byte[] {  (byte)val };
-            return bytes;
+            return new byte[] {  (byte)val };
         }
     }
 }

@@ -338,16 +338,13 @@ namespace Semi.Secs.Utils
 
             var dir_name = Path.GetDirectoryName(entry_assembly.Location);
 
-            var full_path = Path.GetFullPath(string.Format("{0}{1}{2}", dir_name, Path.DirectorySeparatorChar, relative_path));
-
-            return full_path;
+            return Path.GetFullPath(string.Format("{0}{1}{2}", dir_name, Path.DirectorySeparatorChar, relative_path));
         }
 
         public static string SpecialFolderRelativeFilename(Environment.SpecialFolder folder_type, string relative_path)
         {
             var app_data_path = Environment.GetFolderPath(folder_type);
-            var full_path = Path.GetFullPath(string.Format("{0}{1}{2}", app_data_path, Path.DirectorySeparatorChar, relative_path));
-            return full_path;
+            return Path.GetFullPath(string.Format("{0}{1}{2}", app_data_path, Path.DirectorySeparatorChar, relative_path));
         }
 
         /// <returns>{os_user_home_folder}/AppData/Roaming/{relative_path}</returns>
@@ -367,8 +364,7 @@ namespace Semi.Secs.Utils
             }
             var filename = new Uri(child_path);
             var path = new Uri(base_path);
-            var result = Uri.UnescapeDataString(path.MakeRelativeUri(filename).ToString().Replace('/', Path.DirectorySeparatorChar));
-            return result;
+            return Uri.UnescapeDataString(path.MakeRelativeUri(filename).ToString().Replace('/', Path.DirectorySeparatorChar));
         }
 
         public static T LoadObjectFromXml<T>(string filename)
