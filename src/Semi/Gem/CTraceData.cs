@@ -96,8 +96,8 @@ namespace Semi.Gem {
         public void AddTraceData(List<GemVar> listGemVar) {
             m_ListTraceItem.ForEach(x =>
             {
-                GemVar var = listGemVar.Find(y => y.ID.Value == x.SVID);
-                x.Add(var.GetValue().ValueObject.ToString());
+                GemVar gemVar = listGemVar.Find(y => y.ID.Value == x.SVID);
+                x.Add(gemVar.GetValue().ValueObject.ToString());
             });
         }
 

@@ -1136,11 +1136,11 @@ namespace Semi.Gem
                         // <S2F32 Date and Time Set Acknowledge (DTA) S2,F32 Ë=Ë
 
                         bool bError = false;
-                        DataItemASCII at = recv_data as DataItemASCII;
+                        DataItemASCII dateTime = recv_data as DataItemASCII;
                         DateTime now = DateTime.MinValue;
-                        if (at != null)
+                        if (dateTime != null)
                         {
-                            var temptime = at.GetAsString();
+                            var temptime = dateTime.GetAsString();
                             if ((m_ecidTimeFormat.Data.Value == 0) && (temptime.Length == 12))
                             {
                                 int year = System.DateTime.Now.Year / 100 * 100 + System.Convert.ToInt32(temptime.Substring(0, 2));
@@ -1519,8 +1519,8 @@ namespace Semi.Gem
                             }
                             if (ev_list.Any(x => x.T2 == null))
                             {
-                                MyTuple<uint, GemEvent> get = ev_list.Find(x => x.T2 == null);
-                                LogError(string.Format("Receive S2F37.. {0} Events.. not found CEID[{1}]", (ceed) ? "Enable" : "Disable", get.T1));
+                                MyTuple<uint, GemEvent> missing = ev_list.Find(x => x.T2 == null);
+                                LogError(string.Format("Receive S2F37.. {0} Events.. not found CEID[{1}]", (ceed) ? "Enable" : "Disable", missing.T1));
                                 rep_msg.SetData(new DataItemBinary(new byte[] { 1, /* an exists in the list */ }));
                                 PostMessage(rep_msg);
                             }
@@ -1602,7 +1602,7 @@ namespace Semi.Gem
 
             recv_msg.GetList();
             uint nTrId = recv_msg.GetU4();
-            string str = recv_msg.GetAscii();
+            string strDSPer = recv_msg.GetAscii();
             uint nTotSmp = recv_msg.GetU4();
             uint nRepGrpSz = recv_msg.GetU4();
 
@@ -1613,7 +1613,7 @@ namespace Semi.Gem
             try
             {
                 log.InfoFormat("Received Host Trace Initialize Message TRID:{0} DSPER:{1} TOTSMP:{2} REPGRPSZ:{3}",
-                                    nTrId, str, nTotSmp, nRepGrpSz);
+                                    nTrId, strDSPer, nTotSmp, nRepGrpSz);
                 
                 // Check vid
                 foreach(uint SvId in listSvIds)
@@ -1638,7 +1638,7 @@ namespace Semi.Gem
                     m_listTrace.Remove(tr);
                 }
                 else
-                    AddTrace(nTrId, str, nTotSmp, nRepGrpSz, listSvIds);
+                    AddTrace(nTrId, strDSPer, nTotSmp, nRepGrpSz, listSvIds);
             }
             catch(CTraceException exp)
             {
@@ -1835,7 +1835,7 @@ namespace Semi.Gem
                                         DataList slot_lists = cosslot_list.ElementAt<DataList>(1);
                                         foreach (var slot_item in slot_lists)
                                         {
-                                            SlotDataItem item1 = new SlotDataItem();
+                                            SlotDataItem slot_data = new SlotDataItem();
                                             if (!slot_item.IsList() || slot_item.Count != 7)
                                                 throw new HostExceptionIllegalDataS9F7("");
                                             foreach (var slot_value in slot_item as DataList)
@@ -1846,29 +1846,29 @@ namespace Semi.Gem
                                                 switch (sKey)
                                                 {
                                                     case "inCarrSlotNo":
-                                                        item1.inCarrSlotNo = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
+                                                        slot_data.inCarrSlotNo = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
                                                         break;
                                                     case "manualInsp":
-                                                        item1.manualInsp = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
+                                                        slot_data.manualInsp = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
                                                         break;
                                                     case "prodMtrlId":
-                                                        item1.prodMtrlId = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
+                                                        slot_data.prodMtrlId = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
                                                         break;
                                                     case "slotState":
-                                                        item1.slotState = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
+                                                        slot_data.slotState = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
                                                         break;
                                                     case "outCarrSlotNo":
-                                                        item1.outCarrSlotNo = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
+                                                        slot_data.outCarrSlotNo = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
                                                         break;
                                                     case "lotId":
-                                                        item1.lotId = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
+                                                        slot_data.lotId = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
                                                         break;
                                                     case "mtrlFace":
-                                                        item1.mtrlFace = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
+                                                        slot_data.mtrlFace = slot_value.ElementAt<DataItemASCII>(1).GetAsString();
                                                         break;
                                                 }
                                             }
-                                            arg_data.SlotDatas.Add(item1);
+                                            arg_data.SlotDatas.Add(slot_data);
                                         }
                                     }
                                 }

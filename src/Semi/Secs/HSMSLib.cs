@@ -878,14 +878,14 @@ namespace Semi.Secs
 		{
 			log.Info("Start RunThreadPassive()");
 			
-			TcpListener l = null;
+			TcpListener listener = null;
 			try
 			{
-				l = new TcpListener(IPAddress.Any, m_nConnPort);
+				listener = new TcpListener(IPAddress.Any, m_nConnPort);
 
 				while(IsRun)
 				{			
-					l.Start(0);
+					listener.Start(0);
 					OnListeningStateChanged(true);
 
 					log.Info("Socket Listener was Started.");
@@ -900,9 +900,9 @@ namespace Semi.Secs
 					Socket socketForClient = null; 
 					while(IsRun && socketForClient == null) 
 					{
-						if(l.Pending()) 
+						if(listener.Pending()) 
 						{ 
-							socketForClient = l.AcceptSocket(); 
+							socketForClient = listener.AcceptSocket(); 
 							log.Info("Accept New Connection."); 
 						} 
 
@@ -928,7 +928,7 @@ namespace Semi.Secs
 						continue;
 					}
 
-					l.Stop();
+					listener.Stop();
 					OnListeningStateChanged(false);
 
 					log.Info("Start New Connection.");
@@ -970,9 +970,9 @@ namespace Semi.Secs
 			}
 			finally
 			{
-				if(l != null)
+				if(listener != null)
 				{
-					l.Stop();
+					listener.Stop();
 				}
 				OnListeningStateChanged(false);
 			}

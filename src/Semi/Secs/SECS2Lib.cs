@@ -460,14 +460,14 @@ namespace Semi.Secs
                         }
                     }
                     //REPORT[1~n]{RPTID,V1~Vn}
-                    var item2 = m.Secs2Data.ElementAt<DataList>(2);
-                    for (int i = 0; i < item2.Count; i++)
+                    var report_list = m.Secs2Data.ElementAt<DataList>(2);
+                    for (int i = 0; i < report_list.Count; i++)
                     {
-                        var item3 = item2.ElementAt<DataList>(i);
-                        if (item3.Count == 2 && (item3.ItemName == null || item3.ItemName.Length == 0))
+                        var report = report_list.ElementAt<DataList>(i);
+                        if (report.Count == 2 && (report.ItemName == null || report.ItemName.Length == 0))
                         {
                             //RPTID 
-                            var rptid_item = IDataItemHelper.ElementAt<IDataItem>(item3, 0);
+                            var rptid_item = IDataItemHelper.ElementAt<IDataItem>(report, 0);
 
                             uint rptid = rptid_item.ElementAt<uint>(0);
                             var rptidmeta = MetaReportNames.FirstOrDefault(x => x.ID == rptid);
