@@ -57,7 +57,7 @@ namespace Semi.Gem {
                 throw new CTraceException(eTIAACK.InvalidPeriod, "Sample period is too small : {0}sec, Minimum 10 seconds", SamplePeriod.TotalSeconds);
 
             listSvID.ForEach(x => m_ListTraceItem.Add(new CTraceDataItem(x)));
-            m_TimerSampling = new System.Threading.Timer(OnTriggered, this, SamplePeriod, new TimeSpan(0, 0, 0, 0, -1));
+            m_TimerSampling = new System.Threading.Timer(OnTriggered, this, SamplePeriod, Timeout.InfiniteTimeSpan);
         }
         ~CTraceData() {
             if (m_TimerSampling != null)
@@ -77,14 +77,14 @@ namespace Semi.Gem {
         private System.Threading.Timer m_TimerSampling;
 
         private void OnTriggered(object Obj) {
-            m_TimerSampling.Change(-1, -1);
+            m_TimerSampling.Change(Timeout.Infinite, Timeout.Infinite);
             m_nAccumulatedCount++;
             m_nCurrentSampleCount++;
             m_DTSampled = DateTime.Now;
 
             if (OnPeriod == null) return;
             if (OnPeriod(this)) return;
-            m_TimerSampling.Change(SamplePeriod, new TimeSpan(0, 0, 0, 0, -1));
+            m_TimerSampling.Change(SamplePeriod, Timeout.InfiniteTimeSpan);
         }
         #endregion
         public void ResetCurrentCount() {

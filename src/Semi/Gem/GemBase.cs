@@ -354,7 +354,7 @@ namespace Semi.Gem
         }
         void OnHsmsConnectionStateChanged(int prev_state, int next_state)
         {
-            if (prev_state == 0 && (next_state == 1 || next_state == 3))
+            if (prev_state == HSMSLib.NOT_CONNECTED && (next_state == HSMSLib.CONNECTED_NOT_SELECTED || next_state == HSMSLib.CONNECTED_SELECTED))
             {
                 svidCommState.Data.Value = eCommState.NotCommunicating;
             }
@@ -2443,7 +2443,7 @@ namespace Semi.Gem
                 if (m_hsmsLib == null || m_hsmsLib.IsRun == false)
                     continue;
 
-                if (m_hsmsLib.IsConnected == false || m_hsmsLib.ConnectionState != 3) // socket, not selected..
+                if (m_hsmsLib.IsConnected == false || m_hsmsLib.ConnectionState != HSMSLib.CONNECTED_SELECTED) // socket, not selected..
                     continue;
 
                 if (svidCommState.Data.Value == eCommState.Communicating)

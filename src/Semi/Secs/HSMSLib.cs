@@ -1519,7 +1519,7 @@ namespace Semi.Secs
 				return 0;
 			}
 	        
-			int nTot = 4;
+			int nTot = HSMSMessage.SZ_MESSAGE_LENGTH;
 			uint rlen = ReadStreamAsUInt32MSB(); 
 
 			if(rlen < 10)
