@@ -1,6 +1,6 @@
 /*
  * Stand-in for SetLocalTime of Kernel32.dll, the Windows system library, which
- * a Linux machine lacks. Helper.SetLocalTime (src/Secs4Net/Utils.cs) calls it
+ * a Linux machine lacks. Helper.SetLocalTime (src/Semi/Secs/Utils/Utils.cs) calls it
  * through DllImport("Kernel32.dll"); the build compiles this file into
  * Kernel32.dll.so beside the assemblies. It never changes this machine's clock:
  * it writes the requested date and time to standard error and returns 1.
