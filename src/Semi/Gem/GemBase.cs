@@ -1140,48 +1140,48 @@ namespace Semi.Gem
                         DateTime now = DateTime.MinValue;
                         if (dateTime != null)
                         {
-                            var temptime = dateTime.GetAsString();
-                            if ((m_ecidTimeFormat.Data.Value == 0) && (temptime.Length == 12))
+                            var strData = dateTime.GetAsString();
+                            if ((m_ecidTimeFormat.Data.Value == 0) && (strData.Length == 12))
                             {
-                                int year = System.DateTime.Now.Year / 100 * 100 + System.Convert.ToInt32(temptime.Substring(0, 2));
-                                int month = System.Convert.ToInt32(temptime.Substring(2, 2));
-                                int day = System.Convert.ToInt32(temptime.Substring(4, 2));
-                                int hour = System.Convert.ToInt32(temptime.Substring(6, 2));
-                                int min = System.Convert.ToInt32(temptime.Substring(8, 2));
-                                int sec = System.Convert.ToInt32(temptime.Substring(10, 2));
+                                int year = System.DateTime.Now.Year / 100 * 100 + System.Convert.ToInt32(strData.Substring(0, 2));
+                                int month = System.Convert.ToInt32(strData.Substring(2, 2));
+                                int day = System.Convert.ToInt32(strData.Substring(4, 2));
+                                int hour = System.Convert.ToInt32(strData.Substring(6, 2));
+                                int min = System.Convert.ToInt32(strData.Substring(8, 2));
+                                int sec = System.Convert.ToInt32(strData.Substring(10, 2));
                                 now = new System.DateTime(year, month, day, hour, min, sec);
                                 Helper.SetLocalTime(now);
                             }
-                            else if ((m_ecidTimeFormat.Data.Value == 1) && (temptime.Length == 16))
+                            else if ((m_ecidTimeFormat.Data.Value == 1) && (strData.Length == 16))
                             {
-                                int year = System.Convert.ToInt32(temptime.Substring(0, 4));
-                                int month = System.Convert.ToInt32(temptime.Substring(4, 2));
-                                int day = System.Convert.ToInt32(temptime.Substring(6, 2));
-                                int hour = System.Convert.ToInt32(temptime.Substring(8, 2));
-                                int min = System.Convert.ToInt32(temptime.Substring(10, 2));
-                                int sec = System.Convert.ToInt32(temptime.Substring(12, 2));
-                                int millisec = System.Convert.ToInt32(temptime.Substring(14, 2));
+                                int year = System.Convert.ToInt32(strData.Substring(0, 4));
+                                int month = System.Convert.ToInt32(strData.Substring(4, 2));
+                                int day = System.Convert.ToInt32(strData.Substring(6, 2));
+                                int hour = System.Convert.ToInt32(strData.Substring(8, 2));
+                                int min = System.Convert.ToInt32(strData.Substring(10, 2));
+                                int sec = System.Convert.ToInt32(strData.Substring(12, 2));
+                                int millisec = System.Convert.ToInt32(strData.Substring(14, 2));
                                 now = new System.DateTime(year, month, day, hour, min, sec, millisec);
                                 Helper.SetLocalTime(now);
                             }
-                            else if ((m_ecidTimeFormat.Data.Value == 2) && (temptime.Length >= 20))
+                            else if ((m_ecidTimeFormat.Data.Value == 2) && (strData.Length >= 20))
                             {
-                                int nTimezoneGapSymbolPos = temptime.LastIndexOfAny(new char[] { '+', '-' });
+                                int nTimezoneGapSymbolPos = strData.LastIndexOfAny(new char[] { '+', '-' });
                                 if (nTimezoneGapSymbolPos != -1)
                                 {
-                                    int year = System.Convert.ToInt32(temptime.Substring(0, 4));
-                                    int month = System.Convert.ToInt32(temptime.Substring(5, 2));
-                                    int day = System.Convert.ToInt32(temptime.Substring(8, 2));
-                                    int hour = System.Convert.ToInt32(temptime.Substring(11, 2));
-                                    int min = System.Convert.ToInt32(temptime.Substring(14, 2));
-                                    int sec = System.Convert.ToInt32(temptime.Substring(17, 2));
-                                    int millisec = System.Convert.ToInt32(temptime.Substring(20, nTimezoneGapSymbolPos - 20));
+                                    int year = System.Convert.ToInt32(strData.Substring(0, 4));
+                                    int month = System.Convert.ToInt32(strData.Substring(5, 2));
+                                    int day = System.Convert.ToInt32(strData.Substring(8, 2));
+                                    int hour = System.Convert.ToInt32(strData.Substring(11, 2));
+                                    int min = System.Convert.ToInt32(strData.Substring(14, 2));
+                                    int sec = System.Convert.ToInt32(strData.Substring(17, 2));
+                                    int millisec = System.Convert.ToInt32(strData.Substring(20, nTimezoneGapSymbolPos - 20));
 
                                     System.DateTime retdt = new System.DateTime(year, month, day, hour, min, sec, millisec);
-                                    int timegap_hour = System.Convert.ToInt32(temptime.Substring(nTimezoneGapSymbolPos + 1, 2));
-                                    int timegap_min = System.Convert.ToInt32(temptime.Substring(nTimezoneGapSymbolPos + 4, 2));
+                                    int timegap_hour = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 1, 2));
+                                    int timegap_min = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 4, 2));
                                     TimeSpan timegap = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now);
-                                    now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (temptime[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
+                                    now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (strData[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
                                     Helper.SetLocalTime(now);
                                 }
                                 else
@@ -1763,76 +1763,76 @@ namespace Semi.Gem
                             CarrierActionArgs arg_data = new CarrierActionArgs();
                             arg_data.CarrierAction = recv_data.ElementAt<DataItemASCII>(0).GetString();
                             arg_data.EQPID = recv_data.ElementAt<DataItemASCII>(1).GetString();
-                            DataList cos_list = recv_data.ElementAt<DataList>(2);
-                            if (cos_list == null || cos_list.Count != 1)
+                            DataList order_list = recv_data.ElementAt<DataList>(2);
+                            if (order_list == null || order_list.Count != 1)
                                 throw new HostExceptionIllegalDataS9F7("");
 
-                            DataList cos1_list = cos_list.ElementAt<DataList>(0);
-                            if (cos1_list == null || cos1_list.Count != 2)
+                            DataList order = order_list.ElementAt<DataList>(0);
+                            if (order == null || order.Count != 2)
                                 throw new HostExceptionIllegalDataS9F7("");
-                            arg_data.JobOrder = cos1_list.ElementAt<DataItemASCII>(0).GetString();
-                            DataList cos2_list = cos1_list.ElementAt<DataList>(1);
-                            if (cos2_list == null || cos2_list.Count != 1)
+                            arg_data.JobOrder = order.ElementAt<DataItemASCII>(0).GetString();
+                            DataList attr_lists = order.ElementAt<DataList>(1);
+                            if (attr_lists == null || attr_lists.Count != 1)
                                 throw new HostExceptionIllegalDataS9F7("");
-                            DataList cos3_list = cos2_list.ElementAt<DataList>(0);
-                            if (cos3_list == null || cos3_list.Count != 6)
+                            DataList attr_list = attr_lists.ElementAt<DataList>(0);
+                            if (attr_list == null || attr_list.Count != 6)
                                 throw new HostExceptionIllegalDataS9F7("");
                             int step = 0;
-                            foreach (var item in cos3_list)
+                            foreach (var item in attr_list)
                             {
-                                DataList cosxx_list = item as DataList;
-                                if (cosxx_list == null)
+                                DataList attr = item as DataList;
+                                if (attr == null)
                                     throw new HostExceptionIllegalDataS9F7("");
-                                if (cosxx_list.Count == 2)
+                                if (attr.Count == 2)
                                 {
-                                    string sKey = cosxx_list.ElementAt<DataItemASCII>(0).GetAsString();
+                                    string sKey = attr.ElementAt<DataItemASCII>(0).GetAsString();
                                     switch (sKey)
                                     {
                                         case "sorterType":
                                             {
-                                                arg_data.sorterType = cosxx_list.ElementAt<DataItemASCII>(1).GetAsString();
+                                                arg_data.sorterType = attr.ElementAt<DataItemASCII>(1).GetAsString();
                                             }
                                             break;
                                         case "inPortId":
                                             {
-                                                arg_data.inPortId = cosxx_list.ElementAt<DataItemASCII>(1).GetAsString();
+                                                arg_data.inPortId = attr.ElementAt<DataItemASCII>(1).GetAsString();
                                             }
                                             break;
                                         case "inCarrId":
                                             {
-                                                arg_data.inCarrId = cosxx_list.ElementAt<DataItemASCII>(1).GetAsString();
+                                                arg_data.inCarrId = attr.ElementAt<DataItemASCII>(1).GetAsString();
                                             }
                                             break;
                                         case "outPortId":
                                             {
-                                                arg_data.outPortId = cosxx_list.ElementAt<DataItemASCII>(1).GetAsString();
+                                                arg_data.outPortId = attr.ElementAt<DataItemASCII>(1).GetAsString();
                                             }
                                             break;
                                         case "outCarrId":
                                             {
-                                                arg_data.outCarrId = cosxx_list.ElementAt<DataItemASCII>(1).GetAsString();
+                                                arg_data.outCarrId = attr.ElementAt<DataItemASCII>(1).GetAsString();
                                             }
                                             break;
                                     }
                                 }
-                                else if (step == 5 && cosxx_list.Count == 1)
+                                else if (step == 5 && attr.Count == 1)
                                 {
-                                    DataList cosxxx_list1 = cosxx_list.ElementAt<DataList>(0);
-                                    if (cosxxx_list1 == null || cosxxx_list1.Count != 2)
+                                    DataList recipe = attr.ElementAt<DataList>(0);
+                                    if (recipe == null || recipe.Count != 2)
                                         throw new HostExceptionIllegalDataS9F7("");
 
-                                    DataList cosxxx_list = cosxxx_list1.ElementAt<DataList>(0);
-                                    if (cosxxx_list == null || cosxxx_list.Count != 2)
+                                    DataList ppid_attr = recipe.ElementAt<DataList>(0);
+                                    if (ppid_attr == null || ppid_attr.Count != 2)
                                         throw new HostExceptionIllegalDataS9F7("");
-                                    if (cosxxx_list.ElementAt<DataItemASCII>(0).GetString() == "PPID")
-                                        arg_data.PPID = cosxxx_list.ElementAt<DataItemASCII>(1).GetString();
+                                    if (ppid_attr.ElementAt<DataItemASCII>(0).GetString() == "PPID")
+                                        arg_data.PPID = ppid_attr.ElementAt<DataItemASCII>(1).GetString();
 
-                                    DataList cosslot_list = cosxxx_list1.ElementAt<DataList>(1);
-                                    if (cosslot_list == null || cosslot_list.Count != 2)
+                                    DataList slot_data_attr = recipe.ElementAt<DataList>(1);
+                                    if (slot_data_attr == null || slot_data_attr.Count != 2)
                                         throw new HostExceptionIllegalDataS9F7("");
-                                    if (cosslot_list.ElementAt<DataItemASCII>(0).GetString() == "SLOT_DATA")
+                                    if (slot_data_attr.ElementAt<DataItemASCII>(0).GetString() == "SLOT_DATA")
                                     {
-                                        DataList slot_lists = cosslot_list.ElementAt<DataList>(1);
+                                        DataList slot_lists = slot_data_attr.ElementAt<DataList>(1);
                                         foreach (var slot_item in slot_lists)
                                         {
                                             SlotDataItem slot_data = new SlotDataItem();

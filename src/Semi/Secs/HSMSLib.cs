@@ -1525,8 +1525,8 @@ namespace Semi.Secs
 			if(rlen < 10)
 			{
 				log.Error(string.Format("RECV ShortPacket length = {0}", rlen));
-				byte[] rbpoint1 = new byte[rlen];
-				nTot += ReadStream(rbpoint1, 0, (int)rlen);
+				byte[] rShortPacket = new byte[rlen];
+				nTot += ReadStream(rShortPacket, 0, (int)rlen);
 
 				return nTot;
 			}
@@ -1536,14 +1536,14 @@ namespace Semi.Secs
 			}
 
 			byte[] rHeader = new byte[10];
-			int rchk1;
-			if((rchk1 = ReadStream(rHeader, 0, rHeader.Length)) != 10)
+			int nRead;
+			if((nRead = ReadStream(rHeader, 0, rHeader.Length)) != 10)
 			{
 				log.Error(string.Format("RECV Error on read header bytes. read/length = {0}/{1}", nTot, 4));
-				return (nTot + rchk1);
+				return (nTot + nRead);
 			}
 			
-			nTot += rchk1;
+			nTot += nRead;
 
 			if(rlen - 10 > int.MaxValue)
 			{
@@ -1552,12 +1552,12 @@ namespace Semi.Secs
 			}
 			int nDataLen = (int)(rlen - 10);
 			byte[] rbyteString = ReadStreamBytes(nDataLen);
-			if((rchk1 = rbyteString.Length) != nDataLen)
+			if((nRead = rbyteString.Length) != nDataLen)
 			{
 				log.Error(string.Format("RECV Error on read text bytes. read/length = {0}/{1}", nTot, nDataLen));
-				return (nTot + rchk1);
+				return (nTot + nRead);
 			}
-			nTot += rchk1;
+			nTot += nRead;
 
 			hsms_msg = new HSMSMessage();
             hsms_msg.MessageLength = rlen;

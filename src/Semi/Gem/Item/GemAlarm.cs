@@ -46,8 +46,8 @@ namespace Semi.Gem.Item
 
         public virtual DataItemBinary GetActiveCode()
         {
-            byte cused = m_bActived.Value ? (byte)0x80 : (byte)0x00;
-            return new DataItemBinary(new byte[] {(byte)(m_cALCD.Value | cused)});
+            byte cAlarmSetBit = m_bActived.Value ? (byte)0x80 : (byte)0x00;
+            return new DataItemBinary(new byte[] {(byte)(m_cALCD.Value | cAlarmSetBit)});
         }
 
         /// <summary>

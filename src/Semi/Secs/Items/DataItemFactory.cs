@@ -32,7 +32,7 @@ namespace Semi.Secs.Items
 
         public static string ConvertObjectToString(eItemFormatCodes fmt, IDataItem item)
         {
-            var Sb = new StringBuilder();
+            var sb = new StringBuilder();
             string separator = " ";
 
             switch (fmt)
@@ -76,10 +76,10 @@ namespace Semi.Secs.Items
                         log.Error("JIS8 format is not supported.");
                         throw new NotImplementedException("JIS is not supported.");
                 }
-                Sb.Append(t + separator);
+                sb.Append(t + separator);
             }
 
-            return Sb.ToString();
+            return sb.ToString();
         }
 
         public static int ConvertStringToItem(IDataItem item, eItemFormatCodes fmt, string contents, List<SECS2SymbolItem> symbols = null)
@@ -146,58 +146,58 @@ namespace Semi.Secs.Items
 
         public static object ConvertStringToObject(eItemFormatCodes item_type, string txt)
         {
-            object temp = null;
+            object value = null;
             switch (item_type)
             {
                 case eItemFormatCodes.Binary:
-                    temp = Convert.ToByte(txt, 16);
+                    value = Convert.ToByte(txt, 16);
                     break;
 
                 case eItemFormatCodes.Boolean:
                     {
                         string[] str = { "t", "true", "1", "yes" };
-                        temp = str.Any(x => x.Equals(txt.ToLower()));
+                        value = str.Any(x => x.Equals(txt.ToLower()));
                     }
                     break;
 
                 case eItemFormatCodes.Int8:
-                    temp = sbyte.Parse(txt);
+                    value = sbyte.Parse(txt);
                     break;
                 case eItemFormatCodes.Int16:
-                    temp = short.Parse(txt);
+                    value = short.Parse(txt);
                     break;
                 case eItemFormatCodes.Int32:
-                    temp = int.Parse(txt);
+                    value = int.Parse(txt);
                     break;
                 case eItemFormatCodes.Int64:
-                    temp = long.Parse(txt);
+                    value = long.Parse(txt);
                     break;
 
                 case eItemFormatCodes.UInt8:
-                    temp = byte.Parse(txt);
+                    value = byte.Parse(txt);
                     break;
                 case eItemFormatCodes.UInt16:
-                    temp = ushort.Parse(txt);
+                    value = ushort.Parse(txt);
                     break;
                 case eItemFormatCodes.UInt32:
-                    temp = uint.Parse(txt);
+                    value = uint.Parse(txt);
                     break;
                 case eItemFormatCodes.UInt64:
-                    temp = ulong.Parse(txt);
+                    value = ulong.Parse(txt);
                     break;
 
                 case eItemFormatCodes.Float:
-                    temp = float.Parse(txt);
+                    value = float.Parse(txt);
                     break;
                 case eItemFormatCodes.Double:
-                    temp = double.Parse(txt);
+                    value = double.Parse(txt);
                     break;
 
                 case eItemFormatCodes.JIS8:
                     log.Error("JIS8 format is not supported.");
                     throw new NotImplementedException("JIS is not supported.");
             }
-            return temp;
+            return value;
         }
     }
 }
