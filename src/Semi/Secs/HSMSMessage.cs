@@ -127,10 +127,9 @@ namespace Semi.Secs
         public override string ToString()
         {
             var header = this.Header;
-            string s = string.Format("SSID({0}), B2({1}), B3({2}), P({3}), S({4}), SB({5:#,##0}), Length[{6:#,##0}]",
+            return string.Format("SSID({0}), B2({1}), B3({2}), P({3}), S({4}), SB({5:#,##0}), Length[{6:#,##0}]",
                 header.SessionID, header.Byte2, header.Byte3, header.PType, header.SType, header.SystemBytes,
                 this.Length);
-            return s;
         }
         #endregion
     }

@@ -195,8 +195,7 @@ namespace Semi.Secs
             if (args.Message.Header.IsSecsMessage == false)
                 return;
         
-            SECS2MessageEventArgs a = new SECS2MessageEventArgs( args );
-            OnSECS2MessageReceived(a);
+            OnSECS2MessageReceived(new SECS2MessageEventArgs( args ));
         }
         /// <summary>
         /// HSMS로 부터 메시지가 송신된 경우 호출됨.

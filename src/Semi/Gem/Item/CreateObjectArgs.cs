@@ -78,28 +78,26 @@ namespace Semi.Gem.Item
 
         public DataList GetDataListSource()
         {
-            DataList s = new DataList();
+            DataList slots = new DataList();
             foreach (var i in SourceSlotID)
-                s.Add(new DataItemUInt8(i));
+                slots.Add(new DataItemUInt8(i));
 
-            DataList m = new DataList() {
+            return new DataList() {
                 new DataItemASCII(Source),
-                s
+                slots
             };
-            return m;
         }
 
         public DataList GetDataListDest()
         {
-            DataList d = new DataList();
+            DataList slots = new DataList();
             foreach (var i in DestSlotID)
-                d.Add(new DataItemUInt8(i));
+                slots.Add(new DataItemUInt8(i));
 
-            DataList m = new DataList() {
+            return new DataList() {
                 new DataItemASCII(Dest),
-                d
+                slots
             };
-            return m;
         }
 
     }

@@ -81,14 +81,12 @@ namespace Semi.Secs.Items
             }
 
             int body_header_len = ConvertBytesToBodyHeader(bytes, read_idx);
-            int item_count = EstimateItemCount();
-            int last_item_len = 0;
 
             if (ItemFormatCodeHelper.IsList(Header.ItemFormat))
             {
                 for (int i = 0; i < Header.Length; ++i)
                 {
-                    body_header_len += last_item_len = ConvertBytesToItem(bytes, read_idx + body_header_len, out T item);
+                    body_header_len += ConvertBytesToItem(bytes, read_idx + body_header_len, out T item);
                     Add(item);
                 }
             }
@@ -102,7 +100,7 @@ namespace Semi.Secs.Items
                         log.Error("Item data exceeds the received data.");
                         throw new ArgumentOutOfRangeException(nameof(bytes), "Item data exceeds the received data.");
                     }
-                    body_header_len += last_item_len = ConvertBytesToItem(bytes, read_idx + body_header_len, out T item);
+                    body_header_len += ConvertBytesToItem(bytes, read_idx + body_header_len, out T item);
                     Add(item);
                 }
 
