@@ -951,9 +951,9 @@ namespace Semi.Gem
 
                                 OnEquipmentConstantChanged(data_list);
                             }
-                            catch (Exception eex)
+                            catch (Exception err)
                             {
-                                log.Fatal(eex.Message, eex);
+                                log.Fatal(err.Message, err);
                             }
                         }
                     }
@@ -1393,10 +1393,10 @@ namespace Semi.Gem
                                         {
                                             if (ce_obj.m_listReport.Count > 0)
                                             {
-                                                DataList vid_set = list[1] as DataList;
-                                                if (vid_set != null)
+                                                DataList rpt_set = list[1] as DataList;
+                                                if (rpt_set != null)
                                                 {
-                                                    if (vid_set.Count > 0)
+                                                    if (rpt_set.Count > 0)
                                                     {
                                                         log.WarnFormat("Already ReportIDs are defined at CEID[{0}] in S2F35", ceid);
                                                         LogError(string.Format("Receive S2F35.. fail to link ReportID & EventID.. already ReportIDs are defined at CEID[{0}] in S2F35", ceid), 0, true);

@@ -83,11 +83,11 @@ namespace Semi.Gem.Config
 
                 if (!string.IsNullOrEmpty(rptid_list))
                 {
-                    var listVids = (from s in rptid_list.Split(new char[] { ',' }) 
+                    var listReportIDs = (from s in rptid_list.Split(new char[] { ',' }) 
                                     where s.Length > 0 
                                     select Convert.ToUInt32(s.Trim())).ToList();
 
-                    m_listReportID.AddRange(listVids);
+                    m_listReportID.AddRange(listReportIDs);
                 }
             }
             catch (Exception ex)
