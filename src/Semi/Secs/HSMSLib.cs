@@ -1783,31 +1783,7 @@ namespace Semi.Secs
 			m_nConnectionState = next_state;
 			log.InfoFormat("HSMS Connection State Is Changed : {0} -> {1}", prev_state, next_state);
 
-			try
-			{
-				if(m_bUseNewThreadForCallbackEvent)
-				{
-					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
-					{
-						try
-						{
-							if(ConnectionStateChanged != null) ConnectionStateChanged(prev_state, next_state);
-						}
-						catch(Exception err)
-						{
-							log.Fatal(err.Message, err);
-						}
-					}));
-				}
-				else
-				{
-					if(ConnectionStateChanged != null) ConnectionStateChanged(prev_state, next_state);
-				}
-			}
-			catch(Exception err)
-			{
-				log.Fatal(err.Message, err);
-			}
+			RaiseEvent(() => { if(ConnectionStateChanged != null) ConnectionStateChanged(prev_state, next_state); });
 		}
 		/// <summary>
 		/// 메시지 거부 수신시 핸들러.
@@ -1815,31 +1791,7 @@ namespace Semi.Secs
 		protected void OnHSMSMessageRejected(HSMSMessage rejected)
 		{
 			log.DebugFormat("HSMS Message Is Rejected : {0}", rejected.ToString());
-			try
-			{
-				if(m_bUseNewThreadForCallbackEvent)
-				{
-					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
-					{
-						try
-						{
-							if(HSMSMessageRejected != null) HSMSMessageRejected(rejected);
-						}
-						catch(Exception err)
-						{
-							log.Fatal(err.Message, err);
-						}
-					}));
-				}
-				else
-				{
-					if(HSMSMessageRejected != null) HSMSMessageRejected(rejected);
-				}
-			}
-			catch(Exception err)
-			{
-				log.Fatal(err.Message, err);
-			}
+			RaiseEvent(() => { if(HSMSMessageRejected != null) HSMSMessageRejected(rejected); });
 		}
 		/// <summary>
 		/// 타임아웃 핸들러.
@@ -1847,31 +1799,7 @@ namespace Semi.Secs
 		protected void OnHSMSTimeOutOccured(int type, double nTimeSec, HSMSHeader hd)
 		{
 			log.DebugFormat("Occured HSMS Timeout : type{0}, time-sec{1}", type, nTimeSec);
-			try
-			{
-				if(m_bUseNewThreadForCallbackEvent)
-				{
-					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
-					{
-						try
-						{
-							if(HSMSTimeOutOccured != null) HSMSTimeOutOccured(type, nTimeSec, hd);
-						}
-						catch(Exception err)
-						{
-							log.Fatal(err.Message, err);
-						}
-					}));
-				}
-				else
-				{
-					if(HSMSTimeOutOccured != null) HSMSTimeOutOccured(type, nTimeSec, hd);
-				}
-			}
-			catch(Exception err)
-			{
-				log.Fatal(err.Message, err);
-			}
+			RaiseEvent(() => { if(HSMSTimeOutOccured != null) HSMSTimeOutOccured(type, nTimeSec, hd); });
 		}
 		/// <summary>
 		/// 메시지 수신시 핸들러.
@@ -1899,31 +1827,7 @@ namespace Semi.Secs
 					Helper.GetFormattedHexString(args.Message.Data, 0, -1, 16, 4, "\r\n", "  ", "-", "    "));
 			}
 
-			try
-			{
-				if(m_bUseNewThreadForCallbackEvent)
-				{
-					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
-					{
-						try
-						{
-							if(HSMSMessageReceived != null) HSMSMessageReceived(args);
-						}
-						catch(Exception err)
-						{
-							log.Fatal(err.Message, err);
-						}
-					}));
-				}
-				else
-				{
-					if(HSMSMessageReceived != null) HSMSMessageReceived(args);
-				}
-			}
-			catch(Exception err)
-			{
-				log.Fatal(err.Message, err);
-			}
+			RaiseEvent(() => { if(HSMSMessageReceived != null) HSMSMessageReceived(args); });
 		}
 		/// <summary>
 		/// 메시지 송신시 핸들러.
@@ -1948,31 +1852,7 @@ namespace Semi.Secs
 					Helper.GetFormattedHexString(msg.Data, 0, -1, 16, 4, "\r\n", "  ", "-", "    "));
 			}
 			
-			try
-			{
-				if(m_bUseNewThreadForCallbackEvent)
-				{
-					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
-					{
-						try
-						{
-							if(HSMSMessageSent != null) HSMSMessageSent(msg);
-						}
-						catch(Exception err)
-						{
-							log.Fatal(err.Message, err);
-						}
-					}));
-				}
-				else
-				{
-					if(HSMSMessageSent != null) HSMSMessageSent(msg);
-                }
-			}
-			catch(Exception err)
-			{
-				log.Fatal(err.Message, err);
-			}
+			RaiseEvent(() => { if(HSMSMessageSent != null) HSMSMessageSent(msg); });
 		}
 		/// <summary>
 		/// 메시지 예약시 핸들러.
@@ -1980,31 +1860,7 @@ namespace Semi.Secs
 		protected void OnHSMSMessageQueued(HSMSMessage msg)
 		{
 			log.InfoFormat("Queued HSMS Message : {0}", msg.ToString());
-			try
-			{
-				if(m_bUseNewThreadForCallbackEvent)
-				{
-					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
-					{
-						try
-						{
-							if(HSMSMessageQueued != null) HSMSMessageQueued(msg);
-						}
-						catch(Exception err)
-						{
-							log.Fatal(err.Message, err);
-						}
-					}));
-				}
-				else
-				{
-					if(HSMSMessageQueued != null) HSMSMessageQueued(msg);
-				}
-			}
-			catch(Exception err)
-			{
-				log.Fatal(err.Message, err);
-			}
+			RaiseEvent(() => { if(HSMSMessageQueued != null) HSMSMessageQueued(msg); });
 		}
 		/// <summary>
 		/// Listening 상태가 변화가 있을 때의 이벤트.
@@ -2032,6 +1888,39 @@ namespace Semi.Secs
 			}
 		}
 
+		/// <summary>
+		/// Raises an event : on a pool thread when m_bUseNewThreadForCallbackEvent is set, else on this thread.
+		/// A handler's exception is logged.
+		/// </summary>
+		/// <param name="raise"></param>
+		protected void RaiseEvent(Action raise)
+		{
+			try
+			{
+				if(m_bUseNewThreadForCallbackEvent)
+				{
+					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((s) =>
+					{
+						try
+						{
+							raise();
+						}
+						catch(Exception err)
+						{
+							log.Fatal(err.Message, err);
+						}
+					}));
+				}
+				else
+				{
+					raise();
+				}
+			}
+			catch(Exception err)
+			{
+				log.Fatal(err.Message, err);
+			}
+		}
 		/// <summary>
 		/// Connection State 변화 시도.
 		/// </summary>
