@@ -1000,65 +1000,7 @@ namespace Semi.Gem
                             return;
                         }
 
-                        bool bError = false;
-                        DataItemASCII dateTime = recv_data as DataItemASCII;
-                        DateTime now = DateTime.MinValue;
-                        if (dateTime != null)
-                        {
-                            var strData = dateTime.GetAsString();
-                            if ((m_ecidTimeFormat.Data.Value == 0) && (strData.Length == 12))
-                            {
-                                int year = System.DateTime.Now.Year / 100 * 100 + System.Convert.ToInt32(strData.Substring(0, 2));
-                                int month = System.Convert.ToInt32(strData.Substring(2, 2));
-                                int day = System.Convert.ToInt32(strData.Substring(4, 2));
-                                int hour = System.Convert.ToInt32(strData.Substring(6, 2));
-                                int min = System.Convert.ToInt32(strData.Substring(8, 2));
-                                int sec = System.Convert.ToInt32(strData.Substring(10, 2));
-                                now = new System.DateTime(year, month, day, hour, min, sec);
-                                Helper.SetLocalTime(now);
-                            }
-                            else if ((m_ecidTimeFormat.Data.Value == 1) && (strData.Length == 16))
-                            {
-                                int year = System.Convert.ToInt32(strData.Substring(0, 4));
-                                int month = System.Convert.ToInt32(strData.Substring(4, 2));
-                                int day = System.Convert.ToInt32(strData.Substring(6, 2));
-                                int hour = System.Convert.ToInt32(strData.Substring(8, 2));
-                                int min = System.Convert.ToInt32(strData.Substring(10, 2));
-                                int sec = System.Convert.ToInt32(strData.Substring(12, 2));
-                                int millisec = System.Convert.ToInt32(strData.Substring(14, 2));
-                                now = new System.DateTime(year, month, day, hour, min, sec, millisec);
-                                Helper.SetLocalTime(now);
-                            }
-                            else if ((m_ecidTimeFormat.Data.Value == 2) && (strData.Length >= 20))
-                            {
-                                int nTimezoneGapSymbolPos = strData.LastIndexOfAny(new char[] { '+', '-' });
-                                if (nTimezoneGapSymbolPos != -1)
-                                {
-                                    int year = System.Convert.ToInt32(strData.Substring(0, 4));
-                                    int month = System.Convert.ToInt32(strData.Substring(5, 2));
-                                    int day = System.Convert.ToInt32(strData.Substring(8, 2));
-                                    int hour = System.Convert.ToInt32(strData.Substring(11, 2));
-                                    int min = System.Convert.ToInt32(strData.Substring(14, 2));
-                                    int sec = System.Convert.ToInt32(strData.Substring(17, 2));
-                                    int millisec = System.Convert.ToInt32(strData.Substring(20, nTimezoneGapSymbolPos - 20));
-
-                                    System.DateTime retdt = new System.DateTime(year, month, day, hour, min, sec, millisec);
-                                    int timegap_hour = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 1, 2));
-                                    int timegap_min = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 4, 2));
-                                    TimeSpan timegap = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now);
-                                    now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (strData[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
-                                    Helper.SetLocalTime(now);
-                                }
-                                else
-                                {
-                                    bError = true;
-                                }
-                            }
-                            else
-                            {
-                                bError = true;
-                            }
-                        }
+                        bool bError = !SetLocalTimeFromData(recv_data);
 
                         if (bError == false)
                         {
@@ -1135,65 +1077,7 @@ namespace Semi.Gem
                         // <S2F31 Date and Time Set Request (DTS) S2,F31 Ë=Ë
                         // <S2F32 Date and Time Set Acknowledge (DTA) S2,F32 Ë=Ë
 
-                        bool bError = false;
-                        DataItemASCII dateTime = recv_data as DataItemASCII;
-                        DateTime now = DateTime.MinValue;
-                        if (dateTime != null)
-                        {
-                            var strData = dateTime.GetAsString();
-                            if ((m_ecidTimeFormat.Data.Value == 0) && (strData.Length == 12))
-                            {
-                                int year = System.DateTime.Now.Year / 100 * 100 + System.Convert.ToInt32(strData.Substring(0, 2));
-                                int month = System.Convert.ToInt32(strData.Substring(2, 2));
-                                int day = System.Convert.ToInt32(strData.Substring(4, 2));
-                                int hour = System.Convert.ToInt32(strData.Substring(6, 2));
-                                int min = System.Convert.ToInt32(strData.Substring(8, 2));
-                                int sec = System.Convert.ToInt32(strData.Substring(10, 2));
-                                now = new System.DateTime(year, month, day, hour, min, sec);
-                                Helper.SetLocalTime(now);
-                            }
-                            else if ((m_ecidTimeFormat.Data.Value == 1) && (strData.Length == 16))
-                            {
-                                int year = System.Convert.ToInt32(strData.Substring(0, 4));
-                                int month = System.Convert.ToInt32(strData.Substring(4, 2));
-                                int day = System.Convert.ToInt32(strData.Substring(6, 2));
-                                int hour = System.Convert.ToInt32(strData.Substring(8, 2));
-                                int min = System.Convert.ToInt32(strData.Substring(10, 2));
-                                int sec = System.Convert.ToInt32(strData.Substring(12, 2));
-                                int millisec = System.Convert.ToInt32(strData.Substring(14, 2));
-                                now = new System.DateTime(year, month, day, hour, min, sec, millisec);
-                                Helper.SetLocalTime(now);
-                            }
-                            else if ((m_ecidTimeFormat.Data.Value == 2) && (strData.Length >= 20))
-                            {
-                                int nTimezoneGapSymbolPos = strData.LastIndexOfAny(new char[] { '+', '-' });
-                                if (nTimezoneGapSymbolPos != -1)
-                                {
-                                    int year = System.Convert.ToInt32(strData.Substring(0, 4));
-                                    int month = System.Convert.ToInt32(strData.Substring(5, 2));
-                                    int day = System.Convert.ToInt32(strData.Substring(8, 2));
-                                    int hour = System.Convert.ToInt32(strData.Substring(11, 2));
-                                    int min = System.Convert.ToInt32(strData.Substring(14, 2));
-                                    int sec = System.Convert.ToInt32(strData.Substring(17, 2));
-                                    int millisec = System.Convert.ToInt32(strData.Substring(20, nTimezoneGapSymbolPos - 20));
-
-                                    System.DateTime retdt = new System.DateTime(year, month, day, hour, min, sec, millisec);
-                                    int timegap_hour = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 1, 2));
-                                    int timegap_min = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 4, 2));
-                                    TimeSpan timegap = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now);
-                                    now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (strData[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
-                                    Helper.SetLocalTime(now);
-                                }
-                                else
-                                {
-                                    bError = true;
-                                }
-                            }
-                            else
-                            {
-                                bError = true;
-                            }
-                        }
+                        bool bError = !SetLocalTimeFromData(recv_data);
 
                         if (bError == false)
                         {
@@ -1588,6 +1472,74 @@ namespace Semi.Gem
                         string.Format("Reply S9F5.. Stream[{0}].. Unrecognzied Function[{1}] ",
                         args.Secs2Message.Secs2Stream, args.Secs2Message.Secs2Function));
             }
+        }
+        /// <summary>
+        /// Sets the local time from the TIME text of an S2F18 or S2F31, in the format of ECID TimeFormat.
+        /// </summary>
+        /// <returns>false when the text doesn't match the format.</returns>
+        private bool SetLocalTimeFromData(IDataItem recv_data)
+        {
+            bool bError = false;
+            DataItemASCII dateTime = recv_data as DataItemASCII;
+            DateTime now = DateTime.MinValue;
+            if (dateTime != null)
+            {
+                var strData = dateTime.GetAsString();
+                if ((m_ecidTimeFormat.Data.Value == 0) && (strData.Length == 12))
+                {
+                    int year = System.DateTime.Now.Year / 100 * 100 + System.Convert.ToInt32(strData.Substring(0, 2));
+                    int month = System.Convert.ToInt32(strData.Substring(2, 2));
+                    int day = System.Convert.ToInt32(strData.Substring(4, 2));
+                    int hour = System.Convert.ToInt32(strData.Substring(6, 2));
+                    int min = System.Convert.ToInt32(strData.Substring(8, 2));
+                    int sec = System.Convert.ToInt32(strData.Substring(10, 2));
+                    now = new System.DateTime(year, month, day, hour, min, sec);
+                    Helper.SetLocalTime(now);
+                }
+                else if ((m_ecidTimeFormat.Data.Value == 1) && (strData.Length == 16))
+                {
+                    int year = System.Convert.ToInt32(strData.Substring(0, 4));
+                    int month = System.Convert.ToInt32(strData.Substring(4, 2));
+                    int day = System.Convert.ToInt32(strData.Substring(6, 2));
+                    int hour = System.Convert.ToInt32(strData.Substring(8, 2));
+                    int min = System.Convert.ToInt32(strData.Substring(10, 2));
+                    int sec = System.Convert.ToInt32(strData.Substring(12, 2));
+                    int millisec = System.Convert.ToInt32(strData.Substring(14, 2));
+                    now = new System.DateTime(year, month, day, hour, min, sec, millisec);
+                    Helper.SetLocalTime(now);
+                }
+                else if ((m_ecidTimeFormat.Data.Value == 2) && (strData.Length >= 20))
+                {
+                    int nTimezoneGapSymbolPos = strData.LastIndexOfAny(new char[] { '+', '-' });
+                    if (nTimezoneGapSymbolPos != -1)
+                    {
+                        int year = System.Convert.ToInt32(strData.Substring(0, 4));
+                        int month = System.Convert.ToInt32(strData.Substring(5, 2));
+                        int day = System.Convert.ToInt32(strData.Substring(8, 2));
+                        int hour = System.Convert.ToInt32(strData.Substring(11, 2));
+                        int min = System.Convert.ToInt32(strData.Substring(14, 2));
+                        int sec = System.Convert.ToInt32(strData.Substring(17, 2));
+                        int millisec = System.Convert.ToInt32(strData.Substring(20, nTimezoneGapSymbolPos - 20));
+
+                        System.DateTime retdt = new System.DateTime(year, month, day, hour, min, sec, millisec);
+                        int timegap_hour = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 1, 2));
+                        int timegap_min = System.Convert.ToInt32(strData.Substring(nTimezoneGapSymbolPos + 4, 2));
+                        TimeSpan timegap = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now);
+                        now = retdt.Add(timegap - new TimeSpan(timegap_hour, timegap_min, 0) * (strData[nTimezoneGapSymbolPos] == '-' ? -1 : 1));
+                        Helper.SetLocalTime(now);
+                    }
+                    else
+                    {
+                        bError = true;
+                    }
+                }
+                else
+                {
+                    bError = true;
+                }
+            }
+
+            return !bError;
         }
         protected virtual void OnS2F23(SECS2Message secs_msg, HSMSMessage hsms_msg, IDataItem recv_data)
         {
