@@ -245,33 +245,7 @@ namespace Semi.Secs
             else
                 log.InfoFormat("Queued SECS2 Message : {0}", msg.ToString());
 
-            try
-            {
-                if (m_bUseNewThreadForCallbackEvent)
-                {
-                    ThreadPool.QueueUserWorkItem((s) =>
-                    {
-                        try
-                        {
-                            if (SECS2MessageQueued != null)
-                                SECS2MessageQueued(msg);
-                        }
-                        catch (Exception e)
-                        {
-                            log.Fatal(e.Message, e);
-                        }
-                    });
-                }
-                else
-                {
-                    //동일 스레드에서 처리 : Context Switching 없음..
-                    if (SECS2MessageQueued != null) SECS2MessageQueued(msg);
-                }
-            }
-            catch (Exception e)
-            {
-                log.Fatal(e.Message, e);
-            }
+            RaiseEvent(() => { if (SECS2MessageQueued != null) SECS2MessageQueued(msg); }, false);
         }
         /// <summary>
         /// On SECS2 Message is correctly arrived.
@@ -298,43 +272,15 @@ namespace Semi.Secs
 
             }
 
-            try
+            MessageRecvCount++;
+
+            RaiseEvent(() =>
             {
-                MessageRecvCount++;
+                //SECS2 Message입력 Naming... 기본형.
+                OnSECS2NamingPreprocess(args.Secs2Message);
 
-                if (m_bUseNewThreadForCallbackEvent)
-                {
-                    ThreadPool.QueueUserWorkItem((s) =>
-                    {
-                        try
-                        {
-                            //SECS2 Message입력 Naming... 기본형.
-                            OnSECS2NamingPreprocess(args.Secs2Message);
-
-                            if (SECS2MessageReceived != null)
-                                SECS2MessageReceived(args);
-                        }
-                        catch (Exception e)
-                        {
-                            MessageErrorCount++;
-                            log.Fatal(e.Message, e);
-                        }
-                    });
-                }
-                else
-                {
-                    //SECS2 Message입력 Naming... 기본형.
-                    OnSECS2NamingPreprocess( args.Secs2Message );
-
-                    //동일 스레드에서 처리 : Context Switching 없음..
-                    if (SECS2MessageReceived != null) SECS2MessageReceived(args);
-                }
-            }
-            catch (Exception e)
-            {
-                MessageErrorCount++;
-                log.Fatal(e.Message, e);
-            }
+                if (SECS2MessageReceived != null) SECS2MessageReceived(args);
+            }, true);
         }
         /// <summary>
         /// On SECS2 Message is correctly sent.
@@ -362,38 +308,10 @@ namespace Semi.Secs
                     logS6F11.InfoFormat(sSML);
             }
 
-            try
-            {
-                //Statistical Monitoring..
-                MessageSentCount++;
+            //Statistical Monitoring..
+            MessageSentCount++;
 
-                if (m_bUseNewThreadForCallbackEvent)
-                {
-                    ThreadPool.QueueUserWorkItem((s) =>
-                    {
-                        try
-                        {
-                            if (SECS2MessageSent != null)
-                                SECS2MessageSent(msg);
-                        }
-                        catch (Exception e)
-                        {
-                            MessageErrorCount++;
-                            log.Fatal(e.Message, e);
-                        }
-                    });
-                }
-                else
-                {
-                    //동일 스레드에서 처리 : Context Switching 없음..
-                    if (SECS2MessageSent != null) SECS2MessageSent(msg);
-                }
-            }
-            catch (Exception e)
-            {
-                MessageErrorCount++;
-                log.Fatal(e.Message, e);
-            }
+            RaiseEvent(() => { if (SECS2MessageSent != null) SECS2MessageSent(msg); }, true);
         }
         /// <summary>
         /// On SECS2 Message Protocol is not acceptable.(Error Occurred)
@@ -408,6 +326,16 @@ namespace Semi.Secs
                              msg.ItemName, (msg.ItemName != null && msg.ItemName.Length > 0) ? "`" : "",
                                        args.Secs2Message.Secs2Data != null ? DataItemMessageFormat.ConvertItemsToMessages(args.Secs2Message.Secs2Data) : "");
 
+            RaiseEvent(() => { if (SECS2MessageNack != null) SECS2MessageNack(args); }, false);
+        }
+        /// <summary>
+        /// Raises an event : on a pool thread when m_bUseNewThreadForCallbackEvent is set, else on this thread.
+        /// A handler's exception is logged, and counted in MessageErrorCount when count_error is set.
+        /// </summary>
+        /// <param name="raise"></param>
+        /// <param name="count_error"></param>
+        private void RaiseEvent(Action raise, bool count_error)
+        {
             try
             {
                 if (m_bUseNewThreadForCallbackEvent)
@@ -416,23 +344,24 @@ namespace Semi.Secs
                     {
                         try
                         {
-                            if (SECS2MessageNack != null)
-                                SECS2MessageNack(args);
+                            raise();
                         }
                         catch (Exception e)
                         {
+                            if (count_error) MessageErrorCount++;
                             log.Fatal(e.Message, e);
                         }
                     });
                 }
                 else
                 {
-                        //동일 스레드에서 처리 : Context Switching 없음..
-                    if (SECS2MessageNack != null) SECS2MessageNack(args);
+                    //동일 스레드에서 처리 : Context Switching 없음..
+                    raise();
                 }
             }
             catch (Exception e)
             {
+                if (count_error) MessageErrorCount++;
                 log.Fatal(e.Message, e);
             }
         }
