@@ -81,6 +81,7 @@ namespace Semi.Secs.Items
             }
 
             int body_header_len = ConvertBytesToBodyHeader(bytes, read_idx);
+            EstimateItemCount(); // asserts that the length holds whole items
 
             if (ItemFormatCodeHelper.IsList(Header.ItemFormat))
             {
