@@ -93,6 +93,9 @@ namespace SecsGem.Tests
                 Assert.Equal("MDLN-1", values.SubList(0).GetString());
                 Assert.True(values.SubList(1).IsList() && values.SubList(1).Count == 0);
                 Assert.Equal(new byte[] { 1, 2 }, link.Query(1, 3, U4List(301)).Secs2Data.SubList(0).Elements<byte>());
+                var data_variable = link.Query(1, 3, U4List(300, 220)).Secs2Data;
+                Assert.Equal(0, data_variable.SubList(0).Count);
+                Assert.Equal("MDLN-1", data_variable.SubList(1).GetString());
 
                 var names = link.Query(1, 11, U4List(221)).Secs2Data.SubList(0);
                 Assert.Equal(221u, names.SubList(0).ElementAt<uint>(0));
@@ -124,6 +127,7 @@ namespace SecsGem.Tests
                 var values = link.Query(2, 13, U4List(106, 999)).Secs2Data;
                 Assert.Equal(45u, values.SubList(0).ElementAt<uint>(0));
                 Assert.Equal(0, values.SubList(1).Count);
+                Assert.Equal("AP-MR-01", link.Query(2, 13, U4List(101)).Secs2Data.SubList(0).GetString());
 
                 var names = link.Query(2, 29, U4List(106)).Secs2Data.SubList(0);
                 Assert.Equal(new[] { "106", "T3Timeout", "1", "120", "45", "sec" },
@@ -338,6 +342,7 @@ namespace SecsGem.Tests
                 Assert.Equal(1, link.Query(5, 5, new DataList()).Secs2Data.Count);
                 Assert.Equal(1, link.Query(5, 7, null).Secs2Data.Count);
 
+                Assert.Equal(1, Ack(link.Query(5, 3, new DataList { new DataItemBinary(0), new DataItemUInt32(1, 9) })));
                 Assert.Equal(0, Ack(link.Query(5, 3, new DataList { new DataItemBinary(0), new DataItemUInt32(1) })));
                 Assert.Equal(1, Ack(link.Query(5, 3, new DataList { new DataItemBinary(0), new DataItemUInt32(1) })));
                 door.m_bActived.Value = false;
@@ -514,6 +519,12 @@ namespace SecsGem.Tests
                 AssertS9(link, 5, Loopback.Message(1, 99, null));
                 AssertS9(link, 7, Loopback.Message(1, 3, new DataItemUInt32(1)));
                 AssertS9(link, 11, Loopback.Message(2, 25, new DataItemBinary(new byte[1000001])));
+
+                var trailing_byte = new HSMSMessage();
+                trailing_byte.Header = new HSMSHeader { SecsStream = 1, SecsFunction = 3, IsWbit = true };
+                trailing_byte.Data = U4List(200).GetBytes().Concat(new byte[] { 0 }).ToArray();
+                Assert.True(link.Host.HSMSLib.Post(trailing_byte));
+                Assert.True(Loopback.WaitFor(() => link.CountReceived(9, 7) == 2));
             }
         }
 
@@ -593,6 +604,7 @@ namespace SecsGem.Tests
 
                 Assert.True(eqp.QueryPingPong(Loopback.Timeout));
                 Assert.True(Loopback.WaitFor(() => eqp.HasHook("S1F2")));
+                Assert.Equal(2, ((SECS2Message)eqp.LastArg).Secs2Function);
             });
         }
 
@@ -603,6 +615,7 @@ namespace SecsGem.Tests
             Assert.True(flag.SetValue("T") && flag.Data.Value);
             Assert.True(flag.SetValue("false") && !flag.Data.Value);
             Assert.True(flag.SetValue("2") && flag.Data.Value);
+            Assert.True(flag.SetValue(0) && !flag.Data.Value);
             Assert.False(flag.SetValue("maybe"));
 
             var state = new GemSVar<eCommState>(2, "State", eCommState.Disabled);
@@ -610,12 +623,17 @@ namespace SecsGem.Tests
             Assert.Equal(eCommState.Communicating, state.Data.Value);
             Assert.True(state.SetValue("1"));
             Assert.Equal(eCommState.Disabled, state.Data.Value);
+            Assert.True(state.SetValue(2));
+            Assert.Equal(eCommState.NotCommunicating, state.Data.Value);
             Assert.False(state.SetValue("Nowhere"));
 
             var number = new GemSVar<uint>(3, "Number", 0);
             Assert.True(number.SetValue("42"));
             Assert.Equal(42u, number.Data.Value);
             Assert.False(number.SetValue("-1"));
+
+            Assert.Equal("x", new ItemBase<char>('x').Convert().GetString());
+            Assert.Equal("xy", new ItemBase<char[]>(new[] { 'x', 'y' }).Convert().GetString());
 
             var t3 = new GemConstant<uint>(106, "T3", 45, 1, 120, 45, "sec");
             Assert.True(t3.ValidateValueRange(120));

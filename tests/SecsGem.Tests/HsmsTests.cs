@@ -122,13 +122,18 @@ namespace SecsGem.Tests
         public void Passive_AnswersControlMessagesAndRejectsWhatItCannotTake()
         {
             int port = Loopback.FreePort();
-            var hsms = Listen(NewPassive(port));
+            var hsms = NewPassive(port);
+            int listening_stops = 0;
+            hsms.ListeningStateChanged += x => { if (!x) Interlocked.Increment(ref listening_stops); };
+            Listen(hsms);
             try
             {
+                Connect(port).Close();
                 using (var peer = Connect(port))
                 {
                     Send(peer, Data(1, 1, true, 5));
                     var reject = Expect(peer, HSMSLib.STYPE_REJECT_REQ);
+                    Assert.Equal(1, listening_stops);
                     Assert.Equal(HSMSLib.REJECT_REASON_ENTITY_NOT_SELECTED, reject.Byte3);
                     Assert.Equal(5u, reject.SystemBytes);
 
@@ -410,9 +415,12 @@ namespace SecsGem.Tests
         {
             int port = Loopback.FreePort();
             var equipment = new SECS2Lib();
+            var previous = equipment.HSMSLib;
             equipment.SetHSMSLib(NewPassive(port));
+            int equipment_received = 0;
             equipment.SECS2MessageReceived += args =>
             {
+                Interlocked.Increment(ref equipment_received);
                 if (args.Secs2Message.Header.IsRequiredResponseMessage)
                 {
                     var reply = SECS2Message.CreateResponseMessage(args.Secs2Message);
@@ -455,11 +463,26 @@ namespace SecsGem.Tests
                 host.SECS2MessageReceived += args => throw new InvalidOperationException("subscriber");
                 Assert.True(equipment.PostMessage(s6f11));
                 Assert.True(Loopback.WaitFor(() => host.MessageErrorCount == 1 && received.FindAll(x => x.Secs2Stream == 6).Count == 2));
+
+                int previous_port = Loopback.FreePort();
+                previous.ConnPort = previous_port;
+                int previous_received = 0;
+                previous.HSMSMessageReceived += args => { if (args.Message.Header.IsSecsMessage) Interlocked.Increment(ref previous_received); };
+                Listen(previous);
+                using (var peer = Connect(previous_port))
+                {
+                    Send(peer, Control(HSMSLib.STYPE_SELECT_REQ, 1));
+                    Expect(peer, HSMSLib.STYPE_SELECT_RES);
+                    Send(peer, Data(5, 1, false, 2));
+                    Assert.True(Loopback.WaitFor(() => previous_received == 1));
+                }
+                Assert.Equal(1, equipment_received);
             }
             finally
             {
                 host.HSMSLib.Close();
                 equipment.HSMSLib.Close();
+                previous.Close();
             }
         }
     }

@@ -125,6 +125,8 @@ namespace SecsGem.Tests
         {
             Assert.Null(DataItemMessageFormat.ConvertMessagesToItems("<X [1] 3"));
             Assert.Null(DataItemMessageFormat.ConvertMessagesToItems("<L [1] \n  <U4 [1] 3>"));
+            Assert.Null(DataItemMessageFormat.ConvertMessagesToItems(""));
+            Assert.Null(DataItemMessageFormat.ConvertMessagesToItems("<L [2] <U4 [1] 3> <U4 3>>"));
         }
 
         [Fact]
@@ -148,6 +150,9 @@ namespace SecsGem.Tests
             Assert.Equal(new[] { 1, 2, -3 }, numbers);
 
             Assert.Null(eItemFormatCodes.JIS8.CreateInstance("x"));
+            var refused = new DataItemUInt8();
+            Assert.False(refused.AddItem(null));
+            Assert.Empty(refused);
         }
 
         [Fact]
@@ -184,6 +189,7 @@ namespace SecsGem.Tests
         {
             public string Name { get; set; }
             public int Count { get; set; }
+            public string Label { get { return Name + "-" + Count; } }
         }
 
         [Fact]

@@ -89,7 +89,7 @@ namespace SecsGem.Tests
             lock (Hooks) Hooks.Add(name);
         }
 
-        protected override void ReceiveS1F2(SECS2Message m) { Hook("S1F2", m, null); }
+        protected override void ReceiveS1F2(SECS2Message m) { LastArg = m; lock (Hooks) Hooks.Add("S1F2"); }
         protected override void ReceiveS1F15(SECS2Message m) { Hook("S1F15", m, null); }
         protected override void ReceiveS1F17(SECS2Message m) { Hook("S1F17", m, null); }
         protected override void ReceiveS2F41(SECS2Message m, RemoteCommandArgs a) { Hook("S2F41", m, a); }

@@ -65,9 +65,11 @@ namespace Semi.Gem {
         }
 
         public void Dispose() {
-            if (m_TimerSampling != null) {
-                m_TimerSampling.Dispose();
-                m_TimerSampling = null;
+            lock (this) {
+                if (m_TimerSampling != null) {
+                    m_TimerSampling.Dispose();
+                    m_TimerSampling = null;
+                }
             }
         }
 
@@ -77,14 +79,20 @@ namespace Semi.Gem {
         private System.Threading.Timer m_TimerSampling;
 
         private void OnTriggered(object Obj) {
-            m_TimerSampling.Change(Timeout.Infinite, Timeout.Infinite);
+            lock (this) {
+                if (m_TimerSampling == null) return;
+                m_TimerSampling.Change(Timeout.Infinite, Timeout.Infinite);
+            }
             m_nAccumulatedCount++;
             m_nCurrentSampleCount++;
             m_DTSampled = DateTime.Now;
 
             if (OnPeriod == null) return;
             if (OnPeriod(this)) return;
-            m_TimerSampling.Change(SamplePeriod, Timeout.InfiniteTimeSpan);
+            lock (this) {
+                if (m_TimerSampling != null)
+                    m_TimerSampling.Change(SamplePeriod, Timeout.InfiniteTimeSpan);
+            }
         }
         #endregion
         public void ResetCurrentCount() {

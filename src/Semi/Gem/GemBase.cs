@@ -193,6 +193,7 @@ namespace Semi.Gem
             m_ecidT7Timeout.Data.ValueChanged += OnHsmsTimeoutValueChanged;
             m_ecidT8Timeout.Data.ValueChanged += OnHsmsTimeoutValueChanged;
 
+            m_listGemECID.Add(m_ecidEqpName);
             m_listGemECID.Add(m_ecidSessionID);
             m_listGemECID.Add(m_ecidHsmsLinkTestInterval);
             m_listGemECID.Add(m_ecidEstablishCommunicationTimeout);
@@ -595,7 +596,7 @@ namespace Semi.Gem
                 case 2:
                     {
                         // <S1F2.. On Line Data sent from host.. 
-                        ReceiveS1F2(rep_msg);
+                        ReceiveS1F2(secs_msg);
                     }
                     break;
                 case 3:
@@ -1578,16 +1579,19 @@ namespace Semi.Gem
                 // DSPER 00:00:00.000 TOTSMP 0 정지 명령
                 if (nTotSmp == 0)
                 {
-                    CTraceData tr = m_listTrace.FirstOrDefault(x => x.m_nTRID == nTrId);
-                    if (tr == null)
+                    lock (m_listTrace)
                     {
-                        log.ErrorFormat("Received from Host unregistered Trace ID : {0} ", nTrId);
-                        throw new CTraceException(eTIAACK.NoSuchModuleID, "Old Trace ID[{0}] is not found", nTrId);
-                    }
+                        CTraceData tr = m_listTrace.FirstOrDefault(x => x.m_nTRID == nTrId);
+                        if (tr == null)
+                        {
+                            log.ErrorFormat("Received from Host unregistered Trace ID : {0} ", nTrId);
+                            throw new CTraceException(eTIAACK.NoSuchModuleID, "Old Trace ID[{0}] is not found", nTrId);
+                        }
 
-                    tr.Dispose();
-                    log.InfoFormat("Trace Stop {0}", tr);
-                    m_listTrace.Remove(tr);
+                        tr.Dispose();
+                        log.InfoFormat("Trace Stop {0}", tr);
+                        m_listTrace.Remove(tr);
+                    }
                 }
                 else
                     AddTrace(nTrId, strDSPer, nTotSmp, nRepGrpSz, listSvIds);
@@ -1881,16 +1885,19 @@ namespace Semi.Gem
                                 // but all related alarms, such as power and door switch alarms are activated. 
                                 // The key is to check which event has actually occurred. Hence, the host must check each list 
                                 // individually when individual alarms are activated or cleared.                   
-                                for (int i = 0; i < item.Count; i++)
+                                if (result)
                                 {
-                                    int alid = item.ElementAt<int>(i);
-                                    GemAlarm alarms = m_listGemAlarms.FirstOrDefault(x => x.m_nALID.Value == alid);
-                                    if (alarms != null)
+                                    for (int i = 0; i < item.Count; i++)
                                     {
-                                        if (alarms.m_bEnabled.Value == enable)
-                                            result = false;
+                                        int alid = item.ElementAt<int>(i);
+                                        GemAlarm alarms = m_listGemAlarms.FirstOrDefault(x => x.m_nALID.Value == alid);
+                                        if (alarms != null)
+                                        {
+                                            if (alarms.m_bEnabled.Value == enable)
+                                                result = false;
 
-                                        alarms.m_bEnabled.Value = enable;
+                                            alarms.m_bEnabled.Value = enable;
+                                        }
                                     }
                                 }
 
@@ -2218,7 +2225,8 @@ namespace Semi.Gem
         {
             List<MyTuple<uint, GemVar>> ret_rslt = new List<MyTuple<uint, GemVar>>();
 
-            if (vids == null || vids.Count == 0)
+            bool bRequestAll = (vids == null || vids.Count == 0);
+            if (bRequestAll)
             {
                 vids = m_listGemVID.Select(x => x.ID.Value).ToList();
             }
@@ -2232,6 +2240,10 @@ namespace Semi.Gem
                     if (condition(value))
                     {
                         ret_rslt.Add(new MyTuple<uint, GemVar>(vid, value));
+                    }
+                    else if (!bRequestAll)
+                    {
+                        ret_rslt.Add(new MyTuple<uint, GemVar>(vid, null)); // not of the requested kind : as unknown
                     }
                 }
                 else

@@ -708,7 +708,11 @@ namespace Semi.Secs
 					if(m_socket != null)
 					{
 						log.Info("HSMS Shutdown Socket.");
-						m_socket.Shutdown(SocketShutdown.Both);
+						try
+						{
+							m_socket.Shutdown(SocketShutdown.Both);
+						}
+						catch(SocketException) { }
 
 						log.Info("HSMS Close Socket Object.");
 						m_socket.Close();
@@ -807,6 +811,9 @@ namespace Semi.Secs
 						{
 							log.Info("Connection Is Failed.");
 							log.Warn(err.Message);
+							if(m_socket != null)
+								m_socket.Close();
+							m_socket = null;
 							continue;
 						}
 
@@ -918,6 +925,8 @@ namespace Semi.Secs
 							if(socketForClient.Poll(1, SelectMode.SelectRead) && (socketForClient.Available == 0))
 							{
 								// CONNECTION IS CLOSED!
+								socketForClient.Close();
+								socketForClient = null;
 								continue;
 							}
 						} 
@@ -1555,7 +1564,7 @@ namespace Semi.Secs
 			if((nRead = rbyteString.Length) != nDataLen)
 			{
 				log.Error(string.Format("RECV Error on read text bytes. read/length = {0}/{1}", nTot, nDataLen));
-				return (nTot + nRead);
+				return -1;
 			}
 			nTot += nRead;
 

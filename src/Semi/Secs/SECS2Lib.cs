@@ -120,6 +120,9 @@ namespace Semi.Secs
         /// <param name="lib"></param>
         public void SetHSMSLib( HSMSLib lib )
         {
+            m_HsmsLib.HSMSMessageReceived -= OnHSMSMessageReceived;
+            m_HsmsLib.HSMSMessageSent -= OnHSMSMessageSent;
+            m_HsmsLib.HSMSTimeOutOccured -= OnHSMSTimeout;
             m_HsmsLib = lib;
             lib.HSMSMessageReceived += OnHSMSMessageReceived;
             lib.HSMSMessageSent += OnHSMSMessageSent;
@@ -303,9 +306,9 @@ namespace Semi.Secs
                              msg.Header.SecsStream, msg.Header.SecsFunction, msg.Header.IsWbit ? " W" : "",
                              msg.ItemName, (msg.ItemName != null && msg.ItemName.Length > 0) ? "`" : "",
                                                msg.Secs2Data != null ? DataItemMessageFormat.ConvertItemsToMessages(msg.Secs2Data) : "");
-                log.InfoFormat(sSML);
+                log.Info(sSML);
                 if (msg.Header.SecsStream == 6 && msg.Header.SecsFunction == 11)
-                    logS6F11.InfoFormat(sSML);
+                    logS6F11.Info(sSML);
             }
 
             //Statistical Monitoring..

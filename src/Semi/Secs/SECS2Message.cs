@@ -55,7 +55,8 @@ namespace Semi.Secs
         /// </summary>
         /// <param name="req"></param>
         public SECS2Message(HSMSMessage req) {
-            FromHSMSMessage(req);
+            if (!FromHSMSMessage(req))
+                Secs2Data = null;
         }
         #endregion
 

@@ -82,7 +82,7 @@ namespace Semi.Gem.Config
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                log.Error(string.Format("Fail to load the database {0}", strFilePath), ex);
                 return false;
             }
 

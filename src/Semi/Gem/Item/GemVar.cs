@@ -136,7 +136,7 @@ namespace Semi.Gem.Item
                 }
                 if (Data.Value is bool)
                 {
-                    string strBool = obj as string;
+                    string strBool = obj.ToString();
                     if (strBool != null && strBool.Length > 0)
                     {
                         if (strBool.Equals("T") || strBool.Equals("t") || strBool.Equals("True") || strBool.Equals("true"))
@@ -162,7 +162,7 @@ namespace Semi.Gem.Item
                 }
                 else if (Data.Value is Enum)
                 {
-                    string strVal = obj as string;
+                    string strVal = obj.ToString();
                     int iVal;
                     if (int.TryParse(strVal, out iVal))
                     {

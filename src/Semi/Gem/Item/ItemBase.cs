@@ -65,7 +65,7 @@ namespace Semi.Gem.Item
                 case eItemFormatCodes.ASCII:
                 case eItemFormatCodes.JIS8:
                 case eItemFormatCodes.MultiChar:
-                    di = new DataItemASCII(ValueObject as string ?? "");
+                    di = new DataItemASCII(ValueObject is char[] chars ? new string(chars) : System.Convert.ToString(ValueObject));
                     break;
                 case eItemFormatCodes.Int8:
                     di = new DataItemInt8(System.Convert.ToSByte(_ValueObject));

@@ -13,7 +13,7 @@ public static class DataItemMessageFormat
     }
     public static int ConvertMessageToItem(string pre_message, int start_index, int end_index, out IDataItem item)
     {
-        while(pre_message[start_index] != '<' && start_index + 2< end_index) start_index++;
+        while(start_index + 2< end_index && pre_message[start_index] != '<') start_index++;
         string message = pre_message.Substring(start_index, end_index - start_index + 1);
         item = null;
         if(message.Length <3)
@@ -109,6 +109,11 @@ public static class DataItemMessageFormat
                 {
                     log.Error("Log Format Does not match with regex : " + close_single);
                 }
+            }
+            else
+            {
+                log.ErrorFormat("Content is not match with regexp. : {0}", close_single);
+                return -1;
             }
 
             return close_single.Length;

@@ -202,6 +202,10 @@ namespace Semi.Secs.Items
             {
                 val = (T)Convert.ChangeType(obj, typeof(T));
             }
+            else
+            {
+                return false;
+            }
 
             if(val != null)
             {

@@ -415,7 +415,7 @@ namespace Semi.Secs.Utils
                 foreach (var prop in props)
                 {
                     var using_attribs = prop.GetCustomAttributes(typeof(XmlIgnoreAttribute), true);
-                    if (using_attribs.Length > 0)
+                    if (using_attribs.Length > 0 || !prop.CanWrite || prop.GetIndexParameters().Length > 0)
                         continue;
 
                     var value = prop.GetValue(load_data, null);
